@@ -1,0 +1,9 @@
+using MenuVALMETRA;
+
+namespace RMTMenu
+{
+	/// <summary>
+	/// Метод устанавливает выбранное значение Combobox
+	/// </summary>
+	public delegate void Menu_SetListVal_Handler(byte Val);
+}
