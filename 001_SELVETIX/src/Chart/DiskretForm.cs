@@ -3,7 +3,6 @@ using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Windows.Forms;
 using OpenNETCF.Drawing;
-using OpenNETCF.Net;
 using SELVETIX.Variables;
 
 namespace Chart

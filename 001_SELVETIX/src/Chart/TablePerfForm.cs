@@ -4,18 +4,11 @@ namespace Chart {
     using System.Windows.Forms;
     using System.Threading;
 
-    using MainForm;
 
-    using Debugging_CF;
 
     using Chart;
-    using Threads;
     using SELVETIX.Variables;
     using Menu;
-    using Device;
-    using DataDecoding;
-    using Constants_Enums;
-    using MathCPL;
     using DrawingVALMETRA;
     using OpenNETCF;
 

@@ -6,8 +6,9 @@ namespace DB
 	/// <summary>
 	/// A single timestamped reading. Error carries a status code next to the value.
 	/// </summary>
-	public class PenData : IComparable
+	public partial class PenData : IComparable
 	{
+#if false
 		public DateTime DT;
 		public Double Value;
 		public byte Error;
@@ -35,6 +36,7 @@ namespace DB
 					return "Ошибка";
 			}
 		}
+#endif
 
 		public PenData(DateTime DT, Double Value, byte Error)
 		{
@@ -43,6 +45,7 @@ namespace DB
 			this.Error = Error;
 		}
 
+#if false
 		/// <summary>
 		/// Produces quoted, comma-separated fields. DT and Value are formatted with the current
 		/// culture.
@@ -71,6 +74,7 @@ namespace DB
 		}
 
 		#endregion
+#endif
 	}
 	/// <summary>
 	/// A timestamped on/off state, ordered by time the same way as PenData.

@@ -2,7 +2,7 @@ using System;
 
 namespace DB
 {
-    public class PenData : IComparable
+    public partial class PenData : IComparable
     {
         public DateTime DT;
         public double Value;

@@ -95,11 +95,11 @@ namespace ImageEditor
 				bfReserved1 = 0;
 				bfReserved2 = 0;
 
-				// Worked example for 24 bpp and width 570: bypp 3, pad 1710 % 4 = 2, row 3 * 572 =
-				// 1716 bytes. At height 304, sizeOfImageData is 521664.
+				// A row takes whole 4-byte words, as in the DIB the pixels are copied from. Worked
+				// example for 24 bpp and width 570: 1710 bytes give a row of 1712. At height 304,
+				// sizeOfImageData is 520448.
 				uint bypp = (uint)(infoHdr.biBitCount >> 3);
-				uint pad = (uint)(infoHdr.biWidth * bypp) % 4;
-				uint alignedWidth = bypp * ((uint)infoHdr.biWidth + pad);
+				uint alignedWidth = ((uint)infoHdr.biWidth * bypp + 3) & ~3u;
 
 				sizeOfImageData = (uint)((int)alignedWidth * infoHdr.biHeight);
 

@@ -9,9 +9,7 @@ using SELVETIX;
 using SELVETIX.Variables;
 using DB;
 
-using OpenNETCF.WindowsCE;
 using OpenNETCF.Drawing;
-using OpenNETCF.Drawing.Imaging;
 
 
 namespace Menu

@@ -245,7 +245,7 @@ namespace Menu
 							Directories = Directory.GetDirectories(Constants_Enums.StorageDir + "\\DB");
 							for (i = 0; i < Directories.Length; i++)
 							{
-								curdesc = Directories[i].LastIndexOf("\\");
+								curdesc = Directories[i].LastIndexOf(Path.DirectorySeparatorChar);
 								if (Directories[i].Length > curdesc + 1)
 									Directories[i] = Directories[i].Substring(curdesc + 1);
 								// Folders whose names start with '{' are not listed as archives.
@@ -282,7 +282,7 @@ namespace Menu
 						Directories = Directory.GetDirectories(Constants_Enums.ReportsStorage + "\\" + MainForm.MForm.Device.PrjName);
 						for (i = 0; i < Directories.Length; i++)
 						{
-							curdesc = Directories[i].LastIndexOf("\\");
+							curdesc = Directories[i].LastIndexOf(Path.DirectorySeparatorChar);
 							if (Directories[i].Length > curdesc + 1)
 								Err = Directories[i] = Directories[i].Substring(curdesc + 1);
 							// Only folders with numeric names count as reports; the rest are
@@ -297,7 +297,7 @@ namespace Menu
 						foreach(int Report in DirList)
 						{
 							fsize = 0 ;
-							File = new System.IO.FileInfo(Constants_Enums.ReportsStorage + "\\" + MainForm.MForm.Device.PrjName + "\\" + Report + "\\Report.rmt") ;
+							File = new System.IO.FileInfo(Constants_Enums.ReportsStorage + "\\" + MainForm.MForm.Device.PrjName + "\\" + Report + "\\Report.selvetix") ;
 							fsize += File.Length ;
 							// A report row is added only when a matching Report entry has the same
 							// Index.
@@ -406,7 +406,7 @@ namespace Menu
 						size = 0 ;
 						File = null;
 						File = new System.IO.FileInfo(Constants_Enums.ReportsStorage + "\\" + MainForm.MForm.Device.PrjName + "\\" + Idx +
-							"\\Report.rmt") ;
+							"\\Report.selvetix") ;
 						size += File.Length ;
 						long FreeSize = OpenNETCF.IO.StorageCard.GetDiskFreeSpace(Constants_Enums.USBStorageDir).TotalFreeBytes ;
 						MainForm.MForm.InfoBox.Hide() ;

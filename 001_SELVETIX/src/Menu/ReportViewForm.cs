@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SELVETIX.Variables;
-using RMT.MainForm;
+using static SELVETIX.MainForm;
 using System.IO;
 using System.Globalization;
 using System.Threading;

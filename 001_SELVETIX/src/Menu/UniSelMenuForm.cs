@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SELVETIX;
+using Variables = SELVETIX.Variables;
 
 
 namespace Menu

@@ -49,6 +49,13 @@ namespace MenuVALMETRA{
 		/// <summary>
 		/// Выполнение
 		/// </summary>
-		Exec=2
+		Exec=2,
+		// Коды ввода виртуальной клавиатуры для MenuItemClass.ItemType:
+		// 0 - текст (как Device.Language), 1 - латиница, 2 - целое, 4 - дробное
+		EditString=0,
+		EditRazm=0,
+		EditFormula=1,
+		EditUInt=2,
+		EditFloat=4
 	};
 }

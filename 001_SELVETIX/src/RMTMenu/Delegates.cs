@@ -1,6 +1,6 @@
 using MenuVALMETRA;
 
-namespace RMTMenu
+namespace MenuVALMETRA
 {
 	/// <summary>
 	/// Метод устанавливает выбранное значение Combobox

@@ -22,7 +22,7 @@ namespace RMTMenu
                 MenuVALMETRA.MenuItemClass item;
                 item = PenPropertiesPanel.AddItem("Имя: ");
                 item.ValueLength = 120;
-                item.ItemType = MenuVALMETRA.ItemTypeEnum.EditString;
+                item.ItemType = (byte)MenuVALMETRA.ItemTypeEnum.EditString;
                 item.MinVal = 0;
                 item.MaxVal = 0;
                 item.ExecuteItem = ExecuteDevicePar;
@@ -41,7 +41,7 @@ namespace RMTMenu
                     item.ExecuteItem = ExecuteListPar;
                     item = RazmSelectPanel.AddItem("Произвольно   ");
                     item.ValueLength = 90;
-                    item.ItemType = ItemTypeEnum.EditRazm;
+                    item.ItemType = (byte)ItemTypeEnum.EditRazm;
                     item.MinVal = 0;
                     item.MaxVal = 0;
                     item.ExecuteItem = ExecuteDevicePar;
@@ -66,7 +66,7 @@ namespace RMTMenu
                 }
                 item = PenPropertiesPanel.AddItem("Толщина: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditUInt;
+                item.ItemType = (byte)ItemTypeEnum.EditUInt;
                 // Line width can be from 1 to 5.
                 item.MinVal = 1;
                 item.MaxVal = 5;
@@ -101,7 +101,7 @@ namespace RMTMenu
                 if (Constants_Enums.DevType == Constants_Enums.DeviceType.PMT49)
                     item.Visible = false;
                 item.ValueLength = 180;
-                item.ItemType = ItemTypeEnum.EditFormula;
+                item.ItemType = (byte)ItemTypeEnum.EditFormula;
                 item.MinVal = 0;
                 item.MaxVal = 0;
                 item.ExecuteItem = ExecuteDevicePar;
@@ -119,7 +119,7 @@ namespace RMTMenu
 
                 item = PenPropertiesPanel.AddItem("Макс. изменение значения: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditFloat;
+                item.ItemType = (byte)ItemTypeEnum.EditFloat;
                 item.MinVal = 0;
                 item.MaxVal = 9999.99;
                 item.ExecuteItem = ExecuteDevicePar;
@@ -127,7 +127,7 @@ namespace RMTMenu
                 // From 0 to 5.
                 item = PenPropertiesPanel.AddItem("Макс. число пропущенных: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditUInt;
+                item.ItemType = (byte)ItemTypeEnum.EditUInt;
                 item.MinVal = 0;
                 item.MaxVal = 5;
                 item.ExecuteItem = ExecuteDevicePar;
@@ -135,14 +135,14 @@ namespace RMTMenu
                 // Between 0 and 5 digits after the decimal point.
                 item = PenPropertiesPanel.AddItem("Количество знаков после зап.: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditUInt;
+                item.ItemType = (byte)ItemTypeEnum.EditUInt;
                 item.MinVal = 0;
                 item.MaxVal = 5;
                 item.ExecuteItem = ExecuteDevicePar;
 
                 item = PenPropertiesPanel.AddItem("Шкала макс.: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditFloat;
+                item.ItemType = (byte)ItemTypeEnum.EditFloat;
                 // Both scale limits share the range -9999 to 9999, while setpoint values below
                 // allow up to ±9999.99.
                 item.MinVal = -9999;
@@ -151,7 +151,7 @@ namespace RMTMenu
 
                 item = PenPropertiesPanel.AddItem("Шкала мин.: ");
                 item.ValueLength = 100;
-                item.ItemType = ItemTypeEnum.EditFloat;
+                item.ItemType = (byte)ItemTypeEnum.EditFloat;
                 item.MinVal = -9999;
                 item.MaxVal = 9999;
                 item.ExecuteItem = ExecuteDevicePar;
@@ -193,13 +193,13 @@ namespace RMTMenu
                         item.ExecuteItem = ExecuteDevicePar;
                         item = UstPropertiesPanel.AddItem("Значение: ");
                         item.ValueLength = 90;
-                        item.ItemType = ItemTypeEnum.EditFloat;
+                        item.ItemType = (byte)ItemTypeEnum.EditFloat;
                         item.MinVal = -9999.99;
                         item.MaxVal = 9999.99;
                         item.ExecuteItem = ExecuteDevicePar;
                         item = UstPropertiesPanel.AddItem("Гистерезис: ");
                         item.ValueLength = 90;
-                        item.ItemType = ItemTypeEnum.EditFloat;
+                        item.ItemType = (byte)ItemTypeEnum.EditFloat;
                         item.MinVal = 0;
                         item.MaxVal = 9999.99;
                         item.ExecuteItem = ExecuteDevicePar;
@@ -216,7 +216,7 @@ namespace RMTMenu
                         item.ExecuteItem = ExecuteListPar;
                         item = UstPropertiesPanel.AddItem("Задержка срабатывания,сек.:    ");
                         item.ValueLength = 90;
-                        item.ItemType = ItemTypeEnum.EditUInt;
+                        item.ItemType = (byte)ItemTypeEnum.EditUInt;
                         item.MinVal = 0;
                         // From 0 to 3600 seconds, which is at most one hour.
                         item.MaxVal = 3600;
@@ -262,7 +262,7 @@ namespace RMTMenu
                         item.ExecuteItem = ExecuteDevicePar;
                         item = TrdPropertiesPanel.AddItem("Значение, ед/час: ");
                         item.ValueLength = 90;
-                        item.ItemType = ItemTypeEnum.EditFloat;
+                        item.ItemType = (byte)ItemTypeEnum.EditFloat;
                         item.MinVal = 0;
                         item.MaxVal = 9999.99;
                         item.ExecuteItem = ExecuteDevicePar;
@@ -271,7 +271,7 @@ namespace RMTMenu
                         item.ExecuteItem = ExecuteListPar;
                         item = TrdPropertiesPanel.AddItem("Время вычисления,сек.:    ");
                         item.ValueLength = 90;
-                        item.ItemType = ItemTypeEnum.EditUInt;
+                        item.ItemType = (byte)ItemTypeEnum.EditUInt;
                         // From 5 to 10000 seconds, which is just under 2.8 hours.
                         item.MinVal = 5;
                         item.MaxVal = 10000;

@@ -1,9 +1,7 @@
 using System.Windows.Forms;
 using System.Security;
-using OpenNETCF.WindowsCE.Forms;
 
 using SELVETIX.Variables;
-using RMT.Functions;
 
 namespace RMTMenu
 {

@@ -6,7 +6,6 @@ using SELVETIX;
 using SELVETIX.Variables;
 using Menu;
 using Menu.VirtualKeyboard;
-using RMT.MachinaState;
 
 namespace RMTMenu
 {
@@ -932,7 +931,7 @@ namespace RMTMenu
                         // Only DIChan1 channels of any peripheral appear in the relay list. The
                         // break on a null item leaves only the inner loop, so later peripherals
                         // still try to fill items.
-                        if (chan.Type == (byte)SELVETIX.Variables.Constants_Enums.ChanType.DIChan1)
+                        if (chan.Type == (byte)SELVETIX.Variables.Constants_Enums.ChanTypes.DIChan1)
                         {
                             item = panel.GetItem(i);
                             if (item == null) break;
@@ -1172,7 +1171,7 @@ namespace RMTMenu
                     {
                         // Only AIChan1 channels are listed, and channels whose peripheral has type
                         // 0x4F are left out.
-                        if ((chan.Type == (byte)SELVETIX.Variables.Constants_Enums.ChanType.AIChan1) && (periferal.Type != 0x4F))
+                        if ((chan.Type == (byte)SELVETIX.Variables.Constants_Enums.ChanTypes.AIChan1) && (periferal.Type != 0x4F))
                         {
                             item = panel.GetItem(i);
                             if (item == null) break;

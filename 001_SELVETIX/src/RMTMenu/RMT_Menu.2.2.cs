@@ -2,10 +2,9 @@ using System;
 using System.Drawing;
 
 using SELVETIX.Variables;
-using SELVETIX.Variables.DevTreeItem;
 using Channal_class = SELVETIX.Variables.PeriferalsClass.Channal_class;
 
-using MenuVALMETRA.MenuGraphObj;
+using MenuVALMETRA;
 using Menu.VirtualKeyboard;
 
 namespace RMTMenu

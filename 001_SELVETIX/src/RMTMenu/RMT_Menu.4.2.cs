@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using wCE_Apis = SysCore.wCE_Api;
+using MenuVALMETRA;
 
 
 namespace RMTMenu

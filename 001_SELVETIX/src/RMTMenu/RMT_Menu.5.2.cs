@@ -79,9 +79,9 @@ namespace RMTMenu
 				for (int i = 0; i < directories.Length; i++)
 				{
 					// Reduces the full path to its last segment, e.g. "...\Projects\Line1" has its
-					// last backslash just before "Line1", so Substring keeps "Line1". A path
-					// ending in a backslash is left whole.
-					num = directories[i].LastIndexOf("\\");
+					// last separator just before "Line1", so Substring keeps "Line1". A path
+					// ending in a separator is left whole.
+					num = directories[i].LastIndexOf(Path.DirectorySeparatorChar);
 					if (directories[i].Length > num + 1)
 					{
 						directories[i] = directories[i].Substring(num + 1);
@@ -165,12 +165,12 @@ namespace RMTMenu
 				string[] directories = Directory.GetDirectories(Variables.Constants_Enums.ProjectsStorage + "\\");
 				for (int j = 0; j < directories.Length; j++)
 				{
-					num = directories[j].LastIndexOf("\\");
+					num = directories[j].LastIndexOf(Path.DirectorySeparatorChar);
 					if (directories[j].Length > num + 1)
 					{
 						text = directories[j].Substring(num + 1);
 					}
-					// text keeps its previous value when a path ends in a backslash, so that entry
+					// text keeps its previous value when a path ends in a separator, so that entry
 					// repeats the last accepted name or is the empty string.
 					if (text != Variables.Constants_Enums.DefaultPrjName && text != Device.PrjName && text != "Users")
 					{
@@ -381,7 +381,7 @@ namespace RMTMenu
 			string[] directories = Directory.GetDirectories(Variables.Constants_Enums.ProjectsUSB + "\\");
 			for (int i = 0; i < directories.Length; i++)
 			{
-				num = directories[i].LastIndexOf("\\");
+				num = directories[i].LastIndexOf(Path.DirectorySeparatorChar);
 				if (directories[i].Length > num + 1)
 				{
 					directories[i] = directories[i].Substring(num + 1);
@@ -467,7 +467,7 @@ namespace RMTMenu
 				string[] directories = Directory.GetDirectories(Variables.Constants_Enums.ProjectsUSB + "\\");
 				for (int j = 0; j < directories.Length; j++)
 				{
-					num = directories[j].LastIndexOf("\\");
+					num = directories[j].LastIndexOf(Path.DirectorySeparatorChar);
 					if (directories[j].Length > num + 1)
 					{
 						text = directories[j].Substring(num + 1);

@@ -7,17 +7,8 @@ using System.Drawing;
 using OpenNETCF.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
-using OpenNETCF.Data;
 using Menu;
 using Menu.VirtualKeyboard;
-using Menu.Assign;
-using Menu.AppSettings;
-using Menu.QuickSettings;
-using Menu.Graphical;
-using Menu.Challenge;
-using Menu.PenSetListForm;
-using RMTBarCodes;
-using Menu.DataView;
 
 namespace RMTMenu
 {

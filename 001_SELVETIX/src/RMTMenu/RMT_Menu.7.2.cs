@@ -9,9 +9,7 @@ using MenuVALMETRA;
 using System.Drawing.Drawing2D;
 
 using Menu;
-using Menu.TimeSForm;
 using Menu.VirtualKeyboard;
-using Menu.JournalForms;
 
 
 namespace RMTMenu

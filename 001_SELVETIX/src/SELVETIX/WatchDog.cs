@@ -1,5 +1,4 @@
 using System;
-using OpenNETCF.Threading;
 
 namespace SELVETIX
 {

@@ -1,5 +1,6 @@
 using System;
 using SysCore;
+using SELVETIX;
 
 namespace COMport
 {

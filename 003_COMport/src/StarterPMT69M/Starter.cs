@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.IO;
 using COMport;
+using SELVETIX;
 using SysCore;
 
 using OpenNETCF.Win32;

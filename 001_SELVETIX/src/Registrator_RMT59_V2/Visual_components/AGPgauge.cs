@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using OpenNETCF.Drawing;
-using OpenNETCF.Net;
 using System.Windows.Forms;
 using OpenNETCF.IO;
 using SELVETIX;

@@ -6,7 +6,6 @@ namespace Registrator_RMT59_V2.Visual_components
 	using System.Drawing;
 	using System.Windows.Forms;
     using OpenNETCF.Drawing;
-    using OpenNETCF.Drawing.Imaging;
     using DrawingVALMETRA;
 	#endregion
 
@@ -125,7 +124,7 @@ namespace Registrator_RMT59_V2.Visual_components
 
 		public DiskretField()
 		{			
-			this.Type = BasePMTcomponent.ComponentType.DiskrField;
+			this.Type = ComponentType.DiskrField;
 
 			InitializeComponent();
 		}

@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
-using OpenNETCF.SCADA;
-using OpenNETCF.Drawing.DSP;
 using HookKbdDLL;
 
 
-using myFTP_Client;
-using Girafa;
 
 namespace SELVETIX.Variables
 {

@@ -3,20 +3,9 @@ using System.Windows.Forms;
 
 using SELVETIX;
 
-using RMT.ControlClasses;
-using RMT.Events;
-using RMT.Pens;
-using RMT.Periferals;
 
-using RMT.Graphics;
-using RMT.Graphics.Screens;
-using RMT.Graphics.Screens.Elements.Drawing;
-using RMT.Graphics.Screens.Elements.Histogramm;
-using RMT.Graphics.Screens.Elements.Table;
 
-using RMT.AccessControl;
 
-using RMT.Reports;
 
 
 

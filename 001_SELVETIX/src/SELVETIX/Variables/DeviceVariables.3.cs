@@ -1,9 +1,5 @@
 using System;
-using OpenNETCF.Net;
-using OpenNETCF.Net.NetworkInformation;
-using OpenNETCF.Threading;
 using Microsoft.Win32;
-using PMT59; // MainForm
 
 namespace SELVETIX.Variables
 { 	

@@ -3,12 +3,12 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using OpenNETCF.Drawing;
-using RMT.DB;
 
 namespace SELVETIX.Variables
 {
     public partial class DeviceVariables : NamesClass
     {
+#if false
         /// <summary>
         /// Сетевой адаптер прибора
         /// </summary>
@@ -155,6 +155,7 @@ namespace SELVETIX.Variables
         /// Пол проекта
         /// </summary>
         public string PrjName { get; set; }
+#endif
 
         /// <summary>
         /// Загрузка текущей конфигурации
@@ -563,10 +564,10 @@ namespace SELVETIX.Variables
                             tmpIndex.Clear();
                             for (int i = 0; i < NumbActivePeriferals; i++)
                             {
-                                // Only the part after the last backslash is kept. Each sub-folder
+                                // Only the part after the last separator is kept. Each sub-folder
                                 // name must be a plain integer that serves as the item's Index. A
                                 // non-numeric name is skipped and counted in DevCnt.
-                                Ind = PerDirs[i].LastIndexOf("\\");
+                                Ind = PerDirs[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (PerDirs[i].Length > Ind + 1) PerDirs[i] = PerDirs[i].Substring(Ind + 1);
                                 Sarr = PerDirs[i];
                                 Ival = StrToInt(Sarr, out ByteVal);
@@ -608,7 +609,7 @@ namespace SELVETIX.Variables
                             tmpIndex.Clear();
                             for (int i = 0; i < NumbActivePens; i++)
                             {
-                                Ind = PensDirs[i].LastIndexOf("\\");
+                                Ind = PensDirs[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (PensDirs[i].Length > Ind + 1) PensDirs[i] = PensDirs[i].Substring(Ind + 1);
                                 Sarr = PensDirs[i];
                                 Ival = StrToInt(Sarr, out ByteVal);
@@ -661,7 +662,7 @@ namespace SELVETIX.Variables
                             tmpIndex.Clear();
                             for (int i = 0; i < NumbActiveEvents; i++)
                             {
-                                Ind = EventsDirs[i].LastIndexOf("\\");
+                                Ind = EventsDirs[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (EventsDirs[i].Length > Ind + 1) EventsDirs[i] = EventsDirs[i].Substring(Ind + 1);
                                 Sarr = EventsDirs[i];
                                 Ival = StrToInt(Sarr, out ByteVal);
@@ -722,7 +723,7 @@ namespace SELVETIX.Variables
                             tmpIndex.Clear();
                             for (int i = 0; i < NumbActiveReports; i++)
                             {
-                                Ind = ReportsDirs[i].LastIndexOf("\\");
+                                Ind = ReportsDirs[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (ReportsDirs[i].Length > Ind + 1) ReportsDirs[i] = ReportsDirs[i].Substring(Ind + 1);
                                 Sarr = ReportsDirs[i];
                                 Ival = StrToInt(Sarr, out ByteVal);
@@ -763,7 +764,7 @@ namespace SELVETIX.Variables
                             tmpIndex.Clear();
                             for (int i = 0; i < NumbActiveScreen; i++)
                             {
-                                Ind = ScrDirs[i].LastIndexOf("\\");
+                                Ind = ScrDirs[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (ScrDirs[i].Length > Ind + 1) ScrDirs[i] = ScrDirs[i].Substring(Ind + 1);
                                 Sarr = ScrDirs[i];
                                 Ival = StrToInt(Sarr, out ByteVal);

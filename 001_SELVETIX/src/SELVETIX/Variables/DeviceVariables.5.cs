@@ -1,10 +1,7 @@
 namespace SELVETIX.Variables {
     using System;
     using System.Xml.Serialization;
-    using Debugging_CF;
-    using Threads;
-    using MainForm;
-    using Constants_Enums;
+    using static SELVETIX.MainForm;
     using HookKbdDLL;
     using DB;
 

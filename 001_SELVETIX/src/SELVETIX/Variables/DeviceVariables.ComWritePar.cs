@@ -1,15 +1,9 @@
 using System;
 using SELVETIX;
-using Threads;
 using OpenNETCF.Win32;
-using OpenNETCF.Net;
 using System.Drawing;
-using Color565;
 using System.Windows.Forms;
-using OpenNETCF.Net.Sockets;
 using Menu;
-using Data;
-using Journals;
 
 /*------------------------------------------------------*/
 

@@ -1,10 +1,6 @@
 using System;
 using System.Collections;
-using OpenNETCF.IO.Serial;
 using SELVETIX;
-using SELVETIX.Graph;
-using SELVETIX.Net;
-using SELVETIX.Variables.Logic;
 
 namespace SELVETIX.Variables {
 	public partial class DeviceVariables : NamesClass {	
@@ -2924,6 +2920,8 @@ answer2:
 							for (int i=0;i<12;i++) {
 								ans[i]=Data[i];
 							}
+							ans[4]=0;
+							ans[5]=6;//длина ответа: адрес, функция, начальный регистр и количество
 
 							return ans;
 						} else {

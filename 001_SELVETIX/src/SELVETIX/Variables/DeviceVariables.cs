@@ -8,7 +8,7 @@ using OpenNETCF.Win32;
 
 namespace SELVETIX.Variables
 {
-    public class DeviceVariables : NamesClass
+    public partial class DeviceVariables : NamesClass
     {
         public UserActivityHook Hook;
 
@@ -132,6 +132,7 @@ namespace SELVETIX.Variables
 
         public byte PenPointer;
 
+#if false
         public DB.BD DataBase;
 
         public TimeSpan dTime;
@@ -197,6 +198,7 @@ namespace SELVETIX.Variables
         public ArrayList Event;
 
         public ArrayList Screen;
+#endif
 
         /// <summary>
         /// Current device time, the system clock plus the correction offset dTime, guarded so it

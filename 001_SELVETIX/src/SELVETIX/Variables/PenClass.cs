@@ -1383,7 +1383,7 @@ namespace SELVETIX.Variables
 							IndList.Clear();
 							for (int i=0;i<DirCount;i++)
 							{
-								Pos=Dirs[i].LastIndexOf("\\");
+								Pos=Dirs[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 								if (Dirs[i].Length>Pos+1)
 								{
 									Dirs[i]=Dirs[i].Substring(Pos+1);
@@ -1421,7 +1421,7 @@ namespace SELVETIX.Variables
 							IndList.Clear();
 							for (int i=0;i<DirCount;i++)
 							{
-								Pos=Dirs[i].LastIndexOf("\\");
+								Pos=Dirs[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 								if (Dirs[i].Length>Pos+1)
 								{
 									Dirs[i]=Dirs[i].Substring(Pos+1);
@@ -1575,7 +1575,7 @@ namespace SELVETIX.Variables
 					{
 						for (int i=0;i<DirCount;i++)
 						{
-							Pos=Dirs[i].LastIndexOf("\\");
+							Pos=Dirs[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 							if (Dirs[i].Length>Pos+1)
 							{
 								Dirs[i]=Dirs[i].Substring(Pos+1);
@@ -2306,6 +2306,20 @@ namespace SELVETIX.Variables
 			private double tY=0;
 			private double tX2=0;
 			private double tXY=0;
+
+			/// <summary>
+			/// As UstClass, the first archive record is "off" at the time of creation.
+			/// </summary>
+			public TrendClass(PenClass ParentPen, string name)
+			{
+				this.ParentPen=ParentPen;
+				Name=name;
+				lock(arDB.SyncRoot)
+				{
+					arDB.Add(new DB.SetData(ParentPen.ParentDevice.Now_Time,false));
+					arDB.TrimToSize();
+				}
+			}
 
 
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
-using OpenNETCF.Net.NetworkInformation;
-using Threads;
-using OpenNETCF.IO.Ports;
+using static SELVETIX.Threads;
 
 namespace SELVETIX.Variables
 {
@@ -802,7 +800,7 @@ namespace SELVETIX.Variables
 							Indexes.Clear();
 							for (int _j = 0; _j < Count; _j++)
 							{
-								inD = ds[_j].LastIndexOf("\\");
+								inD = ds[_j].LastIndexOf(Path.DirectorySeparatorChar);
 								if (ds[_j].Length > inD + 1) ds[_j] = ds[_j].Substring(inD + 1);
 								a = ds[_j];
 								ival = StrToInt(a, out Ferr);
@@ -3073,7 +3071,7 @@ namespace SELVETIX.Variables
 								{
 									for (_j = 0; _j < Count; _j++)
 									{
-										inD = ds[_j].LastIndexOf("\\");
+										inD = ds[_j].LastIndexOf(Path.DirectorySeparatorChar);
 										if (ds[_j].Length > inD + 1) ds[_j] = ds[_j].Substring(inD + 1);
 									}
 									// Folders are loaded in number order 0, 1, 2 up to the folder

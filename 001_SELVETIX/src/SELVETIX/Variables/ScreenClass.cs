@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
-using Registrator_RMT59_V2;
 using Visual_components = Registrator_RMT59_V2.Visual_components;
 
 
@@ -2207,7 +2206,7 @@ namespace SELVETIX.Variables
                             {
                                 // Each full path is reduced to its last folder name, so it can be
                                 // compared with the number i.
-                                val0 = dirs[j].LastIndexOf("\\");
+                                val0 = dirs[j].LastIndexOf(Path.DirectorySeparatorChar);
                                 if(dirs[j].Length > val0 + 1)
                                     dirs[j] = dirs[j].Substring(val0 + 1);
                             }
