@@ -95,13 +95,17 @@ static class RecorderRig
 {
     public static DeviceVariables NewDevice()
     {
-        if (MainForm.MForm == null)
+        lock (typeof(RecorderRig))
         {
-            MainForm.MForm = (MainForm)FormatterServices.GetUninitializedObject(typeof(MainForm));
-            MainForm.MForm.StartForm = new StartDemoForm();
-            MainForm.MForm.AccessC = new Identify_User_class();
+            if (MainForm.MForm == null)
+            {
+                MainForm f = (MainForm)FormatterServices.GetUninitializedObject(typeof(MainForm));
+                f.StartForm = new StartDemoForm();
+                f.AccessC = new Identify_User_class();
+                MainForm.MForm = f;
+            }
+            return MainForm.MForm.Device = new DeviceVariables(true);
         }
-        return MainForm.MForm.Device = new DeviceVariables(true);
     }
 
     public static int FreePort()

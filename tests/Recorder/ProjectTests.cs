@@ -37,7 +37,7 @@ public class ProjectTests
         finally
         {
             File.WriteAllLines(last, starter);
-            Directory.Delete(Constants_Enums.PrjDir + prj, true);
+            if (Directory.Exists(Constants_Enums.PrjDir + prj)) Directory.Delete(Constants_Enums.PrjDir + prj, true);
         }
     }
 }

@@ -30,7 +30,8 @@ namespace DrawingVALMETRA
         // Drawn into the bitmap but not yet shown on the window.
         private Rectangle dirty = Rectangle.Empty;
         private bool showPending;
-        // Set when the control's thread draws; cleared when its message queue goes idle.
+        // Set when the control's thread has put a drawing on the window, as its Paint does;
+        // cleared at the end of a Paint and when the thread's message queue goes idle.
         private bool drawnOnOwnThread;
 
         public static GraphicsVALMETRA FromControl(Control c)
@@ -47,7 +48,13 @@ namespace DrawingVALMETRA
             SetImage(new Bitmap(Math.Max(1, c.ClientSize.Width), Math.Max(1, c.ClientSize.Height), PixelFormat.Format32bppArgb));
             c.Paint += new PaintEventHandler(OnPaint);
             c.Resize += new EventHandler(OnResize);
+            c.Disposed += new EventHandler(OnControlDisposed);
             Application.Idle += new EventHandler(OnIdle);
+        }
+
+        private void OnControlDisposed(object sender, EventArgs e)
+        {
+            Dispose();
         }
 
         private void SetImage(Bitmap bmp)
@@ -86,37 +93,43 @@ namespace DrawingVALMETRA
             }
             if (!control.InvokeRequired)
             {
-                drawnOnOwnThread = true;
-                Show();
+                if (Present())
+                {
+                    drawnOnOwnThread = true;
+                }
             }
             else if (!showPending)
             {
                 showPending = true;
-                control.BeginInvoke(new MethodInvoker(Show));
+                control.BeginInvoke(new MethodInvoker(delegate { Present(); }));
             }
         }
 
-        private void Show()
+        /// <summary>
+        /// Puts the changed area on the window; false when the window does not show it now, and
+        /// the next Paint shows it then.
+        /// </summary>
+        private bool Present()
         {
             lock (this)
             {
                 showPending = false;
                 if (g == null || dirty.IsEmpty)
                 {
-                    return;
+                    return false;
                 }
                 Rectangle r = dirty;
                 dirty = Rectangle.Empty;
                 if (!control.IsHandleCreated || !control.Visible)
                 {
-                    // The next Paint shows it.
-                    return;
+                    return false;
                 }
                 using (Graphics wg = control.CreateGraphics())
                 {
                     wg.InterpolationMode = InterpolationMode.NearestNeighbor;
                     wg.DrawImage(image, r, r, GraphicsUnit.Pixel);
                 }
+                return true;
             }
         }
 
@@ -387,6 +400,7 @@ namespace DrawingVALMETRA
                 if (g == null) return;
                 control.Paint -= new PaintEventHandler(OnPaint);
                 control.Resize -= new EventHandler(OnResize);
+                control.Disposed -= new EventHandler(OnControlDisposed);
                 Application.Idle -= new EventHandler(OnIdle);
                 g.Dispose();
                 g = null;

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using SELVETIX;
 using SELVETIX.Variables;
 using Variables = SELVETIX.Variables;
+using MenuVALMETRA;
 
 namespace RMTMenu
 {
@@ -17,55 +18,55 @@ namespace RMTMenu
 			// ItemObject1 supplies the current value for the time items, and OnOff supplies the
 			// choices for switch items.
 			panel.GetItem(1).GetValStr = Device.Get_strDataConstSave;
-			panel.GetItem(1).ItemObject = Device.Set_DataConstSave;
+			panel.GetItem(1).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataConstSave);
 			panel.GetItem(1).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(2).GetValStr = Device.Get_strDataTimeSave;
-			panel.GetItem(2).ItemObject = Device.Set_DataTimeSave;
+			panel.GetItem(2).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataTimeSave);
 			panel.GetItem(2).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(3).GetValStr = Device.Get_stronTime;
-			panel.GetItem(3).ItemObject1 = Device.Get_onTime;
-			panel.GetItem(3).ItemObject = Device.Set_onTime;
+			panel.GetItem(3).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_onTime);
+			panel.GetItem(3).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_onTime);
 			panel.GetItem(4).GetValStr = Device.Get_stroffTime;
-			panel.GetItem(4).ItemObject1 = Device.Get_offTime;
-			panel.GetItem(4).ItemObject = Device.Set_offTime;
+			panel.GetItem(4).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_offTime);
+			panel.GetItem(4).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_offTime);
 			panel.GetItem(5).GetValStr = Device.Get_strDataAlarmSave;
-			panel.GetItem(5).ItemObject = Device.Set_DataAlarmSave;
+			panel.GetItem(5).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataAlarmSave);
 			panel.GetItem(5).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(6).GetValStr = Device.Get_strDataButtonSave;
-			panel.GetItem(6).ItemObject = Device.Set_DataButtonSave;
+			panel.GetItem(6).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataButtonSave);
 			panel.GetItem(6).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(8).GetValStr = Device.Get_strDataTimeSaveF;
-			panel.GetItem(8).ItemObject = Device.Set_DataTimeSaveF;
+			panel.GetItem(8).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataTimeSaveF);
 			panel.GetItem(8).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(9).GetValStr = Device.Get_stronTimeF;
-			panel.GetItem(9).ItemObject1 = Device.Get_onTimeF;
-			panel.GetItem(9).ItemObject = Device.Set_onTimeF;
+			panel.GetItem(9).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_onTimeF);
+			panel.GetItem(9).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_onTimeF);
 			panel.GetItem(10).GetValStr = Device.Get_stroffTimeF;
-			panel.GetItem(10).ItemObject1 = Device.Get_offTimeF;
-			panel.GetItem(10).ItemObject = Device.Set_offTimeF;
+			panel.GetItem(10).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_offTimeF);
+			panel.GetItem(10).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_offTimeF);
 			panel.GetItem(12).GetValStr = Device.Get_strDataAlarmSaveF;
-			panel.GetItem(12).ItemObject = Device.Set_DataAlarmSaveF;
+			panel.GetItem(12).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataAlarmSaveF);
 			panel.GetItem(12).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(13).GetValStr = Device.Get_strDataAlarmSaveMode;
-			panel.GetItem(13).ItemObject = Device.Set_DataAlarmSaveMode;
+			panel.GetItem(13).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_DataAlarmSaveMode);
 			panel.GetItem(13).ItemObjectCollection = Variables.Constants_Enums.DataAlarmSaveMode;
 			panel.GetItem(14).GetValStr = Device.Get_strPredTimeF;
-			panel.GetItem(14).ItemObject1 = Device.Get_PredTimeF;
-			panel.GetItem(14).ItemObject = Device.Set_PredTimeF;
+			panel.GetItem(14).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_PredTimeF);
+			panel.GetItem(14).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_PredTimeF);
 			panel.GetItem(15).GetValStr = Device.Get_strPostTimeF;
-			panel.GetItem(15).ItemObject1 = Device.Get_PostTimeF;
-			panel.GetItem(15).ItemObject = Device.Set_PostTimeF;
+			panel.GetItem(15).ItemObject1 = new Menu.TimeSForm.Get_Val_Handler(Device.Get_PostTimeF);
+			panel.GetItem(15).ItemObject = new Menu.TimeSForm.Set_Val_Handler(Device.Set_PostTimeF);
 		}
 
 		private void BeforeRedrawScrSavePanel(MenuVALMETRA.SubMenuPanel panel)
 		{
 			// Item 2 gets no binding here. Item 1 shows only its value text and takes no setter.
 			panel.GetItem(0).GetValStr = Device.Get_strScrSaveOnEvent;
-			panel.GetItem(0).ItemObject = Device.Set_ScrSaveOnEvent;
+			panel.GetItem(0).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_ScrSaveOnEvent);
 			panel.GetItem(0).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(1).GetValStr = Device.Get_strEventObject;
 			panel.GetItem(3).GetValStr = Device.Get_strScrSaveOnTime;
-			panel.GetItem(3).ItemObject = Device.Set_ScrSaveOnTime;
+			panel.GetItem(3).ItemObject = new MenuVALMETRA.Menu_SetListVal_Handler(Device.Set_ScrSaveOnTime);
 			panel.GetItem(3).ItemObjectCollection = Variables.Constants_Enums.OnOff;
 			panel.GetItem(4).GetValStr = Device.Get_strWaitTime;
 		}

@@ -190,7 +190,7 @@ namespace SELVETIX
 			DeviceVariables Device = MainForm.MForm.Device;
 			Ok = false;
 			MainForm.MForm.Message.Location = new Point(228, 240);
-			MainForm.MForm.Message.ShowDialog(Constants_Enums.DelDataStrCaption, Constants_Enums.DelDataStrText, 0, new MessageForm.sfHandler(Yes));
+			MainForm.MForm.Message.ShowDialog("Удаление архива", SelName() + " будет удалён. Продолжить?", 0, new MessageForm.sfHandler(Yes));
 			if (!Ok)
 				return;
 			string MessageText = SelName();

@@ -1,0 +1,213 @@
+// The on-screen menu: the tree RMT_Menu builds on the main form, and keys going through the main
+// form (MenuMode) into the menu, its virtual keyboard and its messages. The modal dialogs are
+// answered from a UI timer with the device's keys. Run with tests/env.sh under Xvfb like the recorder.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MenuVALMETRA;
+using SELVETIX;
+using SELVETIX.Variables;
+using Xunit;
+
+[Collection("Recorder")]
+public class MenuTests : IClassFixture<MenuTests.Recorder>
+{
+    static MainForm form;
+
+    // The main form as Main builds it, with its message loop on its own thread; stopped after the
+    // tests of this class like the recorder's exit.
+    public class Recorder : IDisposable
+    {
+        Thread ui;
+
+        public Recorder()
+        {
+            ManualResetEvent ready = new ManualResetEvent(false);
+            ui = new Thread(() =>
+            {
+                Control.CheckForIllegalCrossThreadCalls = false;
+                form = new MainForm();
+                form.Show();
+                timer = new System.Windows.Forms.Timer();
+                timer.Interval = 50;
+                timer.Tick += AnswerDialog;
+                timer.Start();
+                ready.Set();
+                Application.Run(form);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            ready.WaitOne();
+        }
+
+        public void Dispose()
+        {
+            Threads.StopWatchDog();
+            Threads.StopThreads();
+            form.Invoke(new MethodInvoker(form.Close));
+            ui.Join(10000);
+            MainForm.MForm = null;
+        }
+    }
+
+    // The handlers of jobs.md 3.D (CreatePenPanel/CreateChanPanel build the "Перо"/"Канал" panels).
+    static readonly string[] Handlers = ("AddAnalData AddDiskrData AddEventData AddPVIData AddRelData AddScreenSygnalData AddSygnalData " +
+        "AddUserAccessRecord BeforeEscapeFrom BeforeRedrawChanListPanel BeforeRedrawCopyPerifListPanel BeforeRedrawDataTypePanel " +
+        "BeforeRedrawEthernetPanel BeforeRedrawEventDataListPanel BeforeRedrawEventListPanel BeforeRedrawEventPropertiesPanel " +
+        "BeforeRedrawGMPanel BeforeRedrawGistogrammPanel BeforeRedrawGraphikPanel BeforeRedrawPID1DataPanel BeforeRedrawPID2DataPanel " +
+        "BeforeRedrawPIDCurr2 BeforeRedrawPIDListPanel BeforeRedrawPIDPropertiesPanel BeforeRedrawPVIDataListPanel BeforeRedrawPVIListPanel " +
+        "BeforeRedrawPVIPropertiesPanel BeforeRedrawPenListPanel BeforeRedrawPerifPropertiesPanel BeforeRedrawRelayListPanel " +
+        "BeforeRedrawRelayPropertiesPanel BeforeRedrawReportListPanel BeforeRedrawScreenPropertiesPanel BeforeRedrawScreensPanel " +
+        "BeforeRedrawSettingsPanel BeforeRedrawTablePanel BeforeRedrawUserListPanel BeforeRedrawUserPropertiesPanel CopyPerifData " +
+        "DelAnalData DelDiskrData DelEventData DelEvnt DelPVIData DelPeriferal DelRelData DelReportData DelUserAccessRecord " +
+        "ExecuteAccess ExecuteArhWorkSel ExecuteBackTColor ExecuteChEmul ExecuteChannal ExecuteCopyReports ExecuteDIOTest ExecuteDataType " +
+        "ExecuteDateTimePar ExecuteErrLog ExecuteEthernetPanel ExecuteEvent ExecuteEventColor ExecuteEvntLog ExecuteIOTest ExecuteKeybTest " +
+        "ExecuteKonfDel ExecuteKonfLoad ExecuteLoad ExecuteMnemoProp ExecuteNew ExecutePVI ExecutePen ExecutePerif ExecuteProgramming " +
+        "ExecuteRefreshPerif ExecuteRelUstTest ExecuteReport ExecuteSave ExecuteScreensSel ExecuteTests ExecuteUSBKonfLoad ExecuteUSBLoad " +
+        "ExecuteUSBSave ExecuteUSBTest ExecuteUser ExecuteWatch ExecuteWatchReports OnCloseLogMenu OnExitEthernetPanel " +
+        "OnExitEventPropertiesPanel OnExitGraphikPanel OnExitPVIPropertiesPanel OnExitRelayPropertiesPanel OnExitReportPropertiesPanel " +
+        "OnExitScreenPropertiesPanel OnExitSettingsPanel OnExitTablePanel OnExitUserPropertiesPanel").Split(' ');
+
+    [Fact]
+    public void EveryHandlerIsReachableFromTheMainPanel()
+    {
+        OnUi(() =>
+        {
+            HashSet<string> found = new HashSet<string>();
+            Walk(form.NewMenu.menu.BaseNode, found, new HashSet<SubMenuPanel>());
+            foreach (string h in Handlers) Assert.Contains(h, found);
+            Assert.Contains("[Перо: ]", found);
+            Assert.Contains("[Канал: ]", found);
+        });
+    }
+
+    [Fact]
+    public void WrongPasswordIsRefusedAndTheRightOneUnlocksSetup()
+    {
+        OnUi(() =>
+        {
+            form.AccessC.CurrentUserID = -1;
+            Identify_User_class.UserClass admin = (Identify_User_class.UserClass)form.AccessC.User[0];
+            Select("Пользователь");
+            Press(Keys.Return);
+            Answer(admin.Password + "9", Keys.F9, Keys.Return);           // keyboard, then the message
+            Press(Keys.Return);                                           // the first user
+            Assert.Equal(-1, form.AccessC.CurrentUserID);
+            Assert.False(form.NewMenu.menu.BaseNode.GetItem(2).Active);
+
+            Press(Keys.Return);
+            Answer(admin.Password, Keys.F9, Keys.Return);
+            Press(Keys.Return);
+            Assert.Equal(0, form.AccessC.CurrentUserID);
+            Assert.True(form.NewMenu.menu.BaseNode.GetItem(2).Active);
+        });
+    }
+
+    [Fact]
+    public void OutOfRangeAddressIsRefusedByTheKeyboard()
+    {
+        OnUi(() =>
+        {
+            form.AccessC.CurrentUserID = 0;
+            form.NewMenu.menu.ReDraw();
+            Select("Настройка прибора");
+            Press(Keys.Return);
+            Select("Настройки прибора");
+            Press(Keys.Return);
+            Select("Сетевой адрес: ");
+            MenuItemClass address = Focused().SelectedItem;
+            string old = address.GetValStr();
+            Answer(Keys.Back, Keys.Back, Keys.Back, "241", Keys.F9, Keys.Back, Keys.Back, Keys.Back, "77", Keys.F9);
+            Press(Keys.Return);
+            Assert.Equal("77", address.GetValStr());
+            ((Menu.VirtualKeyboard.VirtualKeyboardFullForm.Set_Val_Handler)address.ItemObject)(old);
+        });
+    }
+
+    static void Walk(SubMenuPanel panel, HashSet<string> found, HashSet<SubMenuPanel> seen)
+    {
+        if (panel == null || !seen.Add(panel)) return;
+        found.Add("[" + panel.Name + "]");
+        foreach (Delegate d in new Delegate[] { panel.BeforeRedraw, panel.EscProcedure, panel.CanAddedFunc })
+            if (d != null) found.Add(d.Method.Name);
+        for (int i = 0; i < panel.ItemsCount; i++)
+        {
+            if (panel.GetItem(i).ExecuteItem != null) found.Add(panel.GetItem(i).ExecuteItem.Method.Name);
+            Walk(panel.GetItem(i).NextPanel, found, seen);
+        }
+    }
+
+    // Each test runs on the form's thread and starts at the top panel of the menu.
+    static void OnUi(MethodInvoker test)
+    {
+        form.Invoke((MethodInvoker)delegate
+        {
+            for (int i = 0; i < 100 && !form.MenuMode; i++)
+            {
+                Press(Keys.Return);
+                Thread.Sleep(50);
+            }
+            while (Focused() != form.NewMenu.menu.BaseNode) Press(Keys.Left);
+            form.NewMenu.menu.ReDraw();
+            steps.Clear();
+            test();
+        });
+    }
+
+    static SubMenuPanel Focused()
+    {
+        SubMenuPanel p = form.NewMenu.menu.BaseNode;
+        while (!p.Focused && p.SelectedItem != null && p.SelectedItem.NextPanel != null) p = p.SelectedItem.NextPanel;
+        return p;
+    }
+
+    static void Select(string name)
+    {
+        for (int i = 0; i < 30 && Focused().SelectedItem.Name != name; i++) Press(Keys.Down);
+        Assert.Equal(name, Focused().SelectedItem.Name);
+    }
+
+    static void Press(Keys k)
+    {
+        form.KeyPressed(new KeyEventArgs(k));
+        Application.DoEvents();
+    }
+
+    static System.Windows.Forms.Timer timer;
+    static Queue<object> steps = new Queue<object>();
+    static int idle;
+
+    // The next modal dialogs get these steps, one per timer tick: text is typed, keys are pressed.
+    static void Answer(params object[] input)
+    {
+        foreach (object step in input) steps.Enqueue(step);
+    }
+
+    // A dialog nobody answers is closed with Esc after a second, so a test fails instead of hanging.
+    static void AnswerDialog(object sender, EventArgs e)
+    {
+        Form dialog = null;
+        foreach (Form f in Application.OpenForms)
+            if (f.Modal && f.Visible) dialog = f;
+        if (dialog == null) return;
+        if (steps.Count == 0)
+        {
+            if (++idle > 20) Raise(dialog, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            return;
+        }
+        idle = 0;
+        object step = steps.Dequeue();
+        if (step is string)
+            foreach (char c in (string)step) Raise(dialog, "OnKeyPress", new KeyPressEventArgs(c));
+        else
+            Raise(dialog, "OnKeyDown", new KeyEventArgs((Keys)step));
+    }
+
+    static void Raise(Form f, string method, EventArgs e)
+    {
+        typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { e });
+    }
+}
