@@ -6,17 +6,19 @@
 #                         state (2 hex) + float (8 hex, high byte first); unknown ID: "$7"
 #   ":ADDR;38;ID;HEX;"    keeps HEX under ID, "$0"
 #   ":ADDR;198;"          its version
-# Usage: io_module.py PTY [ADDR [TYPE [CH_VALUE ...]]]   (defaults: 1, 37, two channels 0.0)
+# Usage: io_module.py PTY [ADDR [TYPE [CH_VALUE ...]]] [-- ADDR [TYPE [CH_VALUE ...]]] ...
+#   (defaults: 1, 37, two channels 0.0; each "--" adds one more module on the same bus)
 import os, struct, sys
 from framing import open_port, parcels, frame
 
-addr = int(sys.argv[2]) if len(sys.argv) > 2 else 1
-mtype = int(sys.argv[3]) if len(sys.argv) > 3 else 37
-channels = [float(v) for v in sys.argv[4:]] or [0.0, 0.0]
-# 01/02: groups of 8 inputs and of 8 relays (probe of a type 38 board); 000010: input mask
-params = {'01': '01', '02': '01', '000010': '00'}
+modules = {}
+for g in ' '.join(sys.argv[2:]).split('--'):
+	g = g.split()
+	# 01/02: groups of 8 inputs and of 8 relays (probe of a type 38 board); 000010: input mask
+	modules[g[0] if g else '1'] = (int(g[1]) if len(g) > 1 else 37, [float(v) for v in g[2:]] or [0.0, 0.0],
+		{'01': '01', '02': '01', '000010': '00'})
 
-def answer(f):
+def answer(mtype, channels, params, f):
 	if f[0] == '0':
 		return str(mtype)
 	if f[0] == '198':
@@ -35,6 +37,6 @@ for text, ok in parcels(fd):
 	if not ok or not text.startswith(':') or not text.endswith(';'):
 		continue
 	f = text[1:-1].split(';')
-	if f[0] != str(addr) or len(f) < 2:
+	if f[0] not in modules or len(f) < 2:
 		continue
-	os.write(fd, frame('!%d;%s;' % (addr, answer(f[1:]))))
+	os.write(fd, frame('!%s;%s;' % (f[0], answer(*modules[f[0]], f[1:]))))

@@ -21,7 +21,7 @@ public class GraphicsTests
             g.FillRectangle(Color.White, new Rectangle(0, 0, 120, 40));
             g.DrawLine(pen, 10, 5, 100, 5);
             g.DrawString("Экран 12", font, Color.Blue, new Rectangle(10, 15, 100, 20));
-            g.CopyGraphics(g, 0, 0, 120, 39, 0, 1);
+            g.CopyGraphics(g, 0, 1, 120, 39, 0, 0);
 
             Bitmap bmp = new Bitmap(120, 40);
             c.DrawToBitmap(bmp, new Rectangle(0, 0, 120, 40));

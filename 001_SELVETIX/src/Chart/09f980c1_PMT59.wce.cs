@@ -122,9 +122,9 @@ namespace Chart {
         /// </summary>
         private void PaperMoveDown(bool RealTime) {
             if(Align == gAlign.Vertical) {
-                // The copy overlaps source and target by all but one row, shifting the strip
-                // between TPBorder and BPBorder by one pixel. Horizontal mode copies to one column
-                // further from BPBorder, because TPBorder lies on the right there.
+                // Target first, as BitBlt: the strip between TPBorder and BPBorder takes the row
+                // before it, so it moves one pixel down, or in horizontal mode one column towards
+                // BPBorder, because TPBorder lies on the right there.
                 Graphik.CopyGraphics(Graphik, LBorder, TPBorder, RBorder - LBorder + 1, (BPBorder - TPBorder - 1), LBorder, (TPBorder) - 1);
             }
             else {

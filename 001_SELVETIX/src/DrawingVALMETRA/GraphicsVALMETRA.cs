@@ -61,6 +61,8 @@ namespace DrawingVALMETRA
         {
             image = bmp;
             g = Graphics.FromImage(bmp);
+            // As a window's DC, the picture starts in the control's background colour.
+            g.Clear(Opaque(control.BackColor));
             g.InterpolationMode = InterpolationMode.NearestNeighbor;
             g.TextRenderingHint = TextRenderingHint.SingleBitPerPixelGridFit;
         }
@@ -367,10 +369,10 @@ namespace DrawingVALMETRA
         }
 
         /// <summary>
-        /// Copies w by h pixels at (x, y) of src to (destX, destY) here; the two areas may overlap,
-        /// which is how the charts move their paper by one row.
+        /// As BitBlt, target first: copies w by h pixels at (x, y) of src to (destX, destY) here; the areas may
+        /// overlap, which is how the charts move their paper by one row.
         /// </summary>
-        public void CopyGraphics(GraphicsVALMETRA src, int x, int y, int w, int h, int destX, int destY)
+        public void CopyGraphics(GraphicsVALMETRA src, int destX, int destY, int w, int h, int x, int y)
         {
             lock (this)
             {

@@ -180,6 +180,24 @@ namespace Menu
 				ReDrawRows();
 		}
 
+		/// <summary>
+		/// Записывает состояние реле в модуль; false - модуль не ответил
+		/// </summary>
+		private bool SetRelay(PeriferalsClass.Channal_class ch, bool state)
+		{
+			try
+			{
+				lock (ch)
+				{
+					return ch.ParentPeriferal.SetRelayState(ch.Number, state);
+				}
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
 		public void OnMenuKeyDown(KeyEventArgs e)
 		{
 			if (e.KeyCode == Keys.Down && CurrPunkt < Chans.Count - 1)
@@ -198,12 +216,12 @@ namespace Menu
 				if (ch.Type == 2 && ch.ParentPeriferal.Type != 0)
 				{
 					bool state = !(bool)TestState[CurrPunkt];
-					lock (ch)
+					if (SetRelay(ch, state))
+						TestState[CurrPunkt] = state;
+					else
 					{
-						if (ch.ParentPeriferal.SetRelayState(ch.Number, state))
-							TestState[CurrPunkt] = state;
-						else
-							InfoLbl.Text = "Ошибка установки реле: " + ch.Name;
+						InfoLbl.Text = "Ошибка установки реле: " + ch.Name;
+						InfoLbl.ForeColor = Color.Red;
 					}
 				}
 			}
@@ -221,13 +239,11 @@ namespace Menu
 					PeriferalsClass.Channal_class ch = (PeriferalsClass.Channal_class)Chans[i];
 					if (ch.Type == 2 && ch.ParentPeriferal.Type != 0 && (bool)TestState[i] != (ch.Value > 0))
 					{
-						lock (ch)
-						{
-							ch.ParentPeriferal.SetRelayState(ch.Number, ch.Value > 0);
-						}
+						SetRelay(ch, ch.Value > 0);
 					}
 				}
 				InfoLbl.Text = "<ENTER> - переключить реле, <ESC> - выход";
+				InfoLbl.ForeColor = Color.Green;
 				this.Visible = false;
 				SELVETIX.MainForm.MForm.OnValmetraMenuKeyPressed = null;
 				Application.DoEvents();

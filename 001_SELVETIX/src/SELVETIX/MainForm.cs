@@ -74,6 +74,7 @@ namespace SELVETIX
 			Constants_Enums.EVENTEvent += new VarEVENTEventHandler(OnEVENTEvent);
 
 			StartForm = new StartDemoForm();
+			StartForm.StartPosition = FormStartPosition.Manual;
 			StartForm.Show(Constants_Enums.ScrXres, Constants_Enums.ScrYres, "PMT 59", "Регистратор многоканальный технологический ( PMT 59 )");
 			Application.DoEvents();
 			StartForm.LoadLogAdd("Версия " + ReleaseVersion + " от " + ReleaseDate);
@@ -161,6 +162,14 @@ namespace SELVETIX
 			UITimer.Enabled = true;
 		}
 
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			// Закрытое окно больше не получает оповещений журналов.
+			Constants_Enums.ErrorEvent -= new VarERROREventHandler(OnErrorEvent);
+			Constants_Enums.EVENTEvent -= new VarEVENTEventHandler(OnEVENTEvent);
+			base.OnFormClosed(e);
+		}
+
 		#region Журналы и порты
 		/// <summary>
 		/// Строка журнала со своим цветом (код ErrorEventArgs/EVENTEventArgs).
@@ -242,7 +251,7 @@ namespace SELVETIX
 				if (Device.NeedToSaveParameters)
 				{
 					Device.NeedToSaveParameters = false;
-					Device.SaveProject(Device.PrjName, false, false);
+					Device.SaveProject(Device.PrjName, true, false);
 				}
 				if (Device.DeviceName_New || Device.PrjName_New)
 				{

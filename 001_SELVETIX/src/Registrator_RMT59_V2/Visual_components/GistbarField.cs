@@ -9,7 +9,8 @@ namespace Registrator_RMT59_V2.Visual_components
 	#endregion
 
     /// <summary>
-    /// Bar graph of a pen's value between MinDiap and MaxDiap, in the colour of the pen's state.
+    /// Bar graph of a pen's value between MinDiap and MaxDiap, in the colour of the pen's state,
+    /// framed in FontColor.
     /// The bar grows from the side that Orientation names towards the other. ShowValue writes the
     /// value with its units above the bar (or a non-empty text, the pen's error, instead of it);
     /// ShowRuler draws a scale of ten divisions beside the bar.
@@ -97,6 +98,14 @@ namespace Registrator_RMT59_V2.Visual_components
             }
             Table.FillRectangle(this.BackColor, BarRect);
             Table.FillRectangle(pColor, fill);
+            if (len > 0)
+            {
+                // Framed, so a bar in the background colour (the white base colour) still shows.
+                using (PenVALMETRA frame = new PenVALMETRA(FontColor, 1))
+                {
+                    Table.DrawRectangle(frame, fill);
+                }
+            }
 
             string str = pText;
             if (pText == "")

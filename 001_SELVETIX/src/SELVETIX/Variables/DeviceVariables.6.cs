@@ -209,7 +209,11 @@ namespace SELVETIX.Variables
                     {
                         if (AskOperator(1)) SetModuleType(Per, Typ);
                     }
-                    else Per.LineState = 0;
+                    else
+                    {
+                        Per.LineState = 0;
+                        Per.MissingParcels = 0;
+                    }
                     Done++;
                     FindState = (byte)(Done * 99 / Total);
                 }
@@ -287,19 +291,33 @@ namespace SELVETIX.Variables
 
         /// <summary>
         /// Записывает тип найденного модуля; у модуля 38 каналы строятся по числу входов и реле,
-        /// которое он сообщает (группами по 8, как проверяет IsThisType)
+        /// которое он сообщает (группами по 8, как проверяет IsThisType), у модуля 37 - по числу
+        /// каналов в ответе на его опрос (10 знаков на канал, как их разбирает General_thread)
         /// </summary>
         private unsafe void SetModuleType(PeriferalsClass Per, byte Typ)
         {
+            string Data = "";
+            byte adr = 0;
             Per.Type = Typ;
             Per.Types = "[" + Typ.ToString() + "]";
             Per.ExternalDevice = false;
             Per.LineState = 0;
+            if (Typ == 37)
+            {
+                COM.Transmit(":" + Per.Address.ToString() + ";37;010001;");
+                if (COM.ParcelAnalize(COM.Receive(), ref adr, ref Data) != 0)
+                {
+                    lock (Per.Channal.SyncRoot)
+                    {
+                        Per.Channal.Clear();
+                        Per.ADCCount = 0;
+                        for (int i = 0; i < Data.Length / 10; i++) Per.AddChannal("0");
+                    }
+                }
+            }
             if (Typ == 38)
             {
                 byte dn = 0, rn = 0;
-                string Data = "";
-                byte adr = 0;
                 COM.Transmit(":" + Per.Address.ToString() + ";37;01;");
                 if (COM.ParcelAnalize(COM.Receive(), ref adr, ref Data) != 0) COM.StrToHex(&dn, Data, 2, 1);
                 COM.Transmit(":" + Per.Address.ToString() + ";37;02;");
