@@ -156,15 +156,22 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal(8, found[1].RelayCount);
 	}
 
-	// A request to the recorder from a master on the far end of oCOM; its answer without the CRC, null if none came.
-	byte[] Ask(Peers ext, COM_port master, params byte[] req)
+	// A request to the recorder from a master on the far end of oCOM; the answer without its CRC, null if none came.
+	static byte[] Ask(COM_port master, params byte[] req)
 	{
-		master.TRANSMIT(req);
-		Thread.Sleep(400);
-		byte[] a = master.RECIEVE();
-		if (a == null) return null;
-		fixed (byte* p = a) Assert.Equal(master.CRC16Table((ushort)(a.Length - 2), p), (ushort)(a[a.Length - 2] | a[a.Length - 1] << 8));
-		return a.Take(a.Length - 2).ToArray();
+		if (req.Length > 0) master.TRANSMIT(req);
+		List<byte> a = new List<byte>();
+		for (int i = 0; i < 20; i++)
+		{
+			Thread.Sleep(100);
+			a.AddRange(master.RECIEVE() ?? new byte[0]);
+			byte[] f = a.ToArray();
+			if (f.Length > 4)
+				fixed (byte* p = f)
+					if (master.CRC16Table((ushort)(f.Length - 2), p) == (f[f.Length - 2] | f[f.Length - 1] << 8)) return f.Take(f.Length - 2).ToArray();
+		}
+		Assert.Empty(a);
+		return null;
 	}
 
 	[Fact]
@@ -182,25 +189,24 @@ public unsafe class ExchangeTests : IDisposable
 		COM_port master = new COM_port();
 		Assert.True(master.Open(ext.B, 9600, 0));
 		master.SetPortActiveProtocol(ProtocolType.MODBUS);
-		Assert.Equal(new byte[] { 5, 4, 4, 0x41, 0x48, 0, 0 }, Ask(ext, master, 5, 4, 0, 0, 0, 2));
-		Assert.Equal(new byte[] { 5, 3, 4, 0, 5, 0, 0x46 }, Ask(ext, master, 5, 3, 0, 0x0B, 0, 2));
-		Assert.Equal(new byte[] { 5, 1, 1, 1 }, Ask(ext, master, 5, 1, 0, 0, 0, 1));
-		Assert.Equal(new byte[] { 5, 2, 1, 2 }, Ask(ext, master, 5, 2, 0, 0, 0, 2));
+		Assert.Equal(new byte[] { 5, 4, 4, 0x41, 0x48, 0, 0 }, Ask(master, 5, 4, 0, 0, 0, 2));
+		Assert.Equal(new byte[] { 5, 3, 4, 0, 5, 0, 0x46 }, Ask(master, 5, 3, 0, 0x0B, 0, 2));
+		Assert.Equal(new byte[] { 5, 1, 1, 1 }, Ask(master, 5, 1, 0, 0, 0, 1));
+		Assert.Equal(new byte[] { 5, 2, 1, 2 }, Ask(master, 5, 2, 0, 0, 0, 2));
 		byte[] setAddr = { 5, 0x10, 0, 0x0B, 0, 1, 2, 0, 17 };
-		Assert.Equal(0x90, Ask(ext, master, setAddr)[1]);
+		Assert.Equal(0x90, Ask(master, setAddr)[1]);
 		byte[] login = new byte[29];
 		login[0] = 5; login[1] = 0x10; login[3] = 0xE0; login[5] = 11; login[6] = 22; login[9] = (byte)'0'; // user 0, password "0"
-		Assert.Equal(new byte[] { 5, 0x10, 0, 0xE0, 0, 11 }, Ask(ext, master, login));
+		Assert.Equal(new byte[] { 5, 0x10, 0, 0xE0, 0, 11 }, Ask(master, login));
 		using (FileStream far = new FileStream(ext.B, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
 		{
 			far.Write(new byte[] { 5, 0x10, 0, 0x0B, 0, 1, 2, 0, 17, 0x12, 0x34 }, 0, 11); // bad CRC
 			far.Flush();
-			Thread.Sleep(400);
-			Assert.Null(master.RECIEVE());
+			Assert.Null(Ask(master));
 		}
-		Assert.Null(Ask(ext, master, 9, 4, 0, 0, 0, 2)); // another address
+		Assert.Null(Ask(master, 9, 4, 0, 0, 0, 2)); // another address
 		Assert.Equal(5, Dev.DevAddress);
-		Assert.Equal(new byte[] { 5, 0x10, 0, 0x0B, 0, 1 }, Ask(ext, master, setAddr));
+		Assert.Equal(new byte[] { 5, 0x10, 0, 0x0B, 0, 1 }, Ask(master, setAddr));
 		Assert.Equal(17, Dev.DevAddress);
 	}
 
@@ -214,7 +220,7 @@ public unsafe class ExchangeTests : IDisposable
 		Dev.AddPen("").pValue = 7;
 		Threads.StartThreads();
 		COM_port master = new COM_port();
-		Assert.True(master.Open(ext.B, 9600, 0));
+		Assert.True(master.Open(ext.B, 9600, 3000));
 		Func<string, string> ask = q => { master.Transmit(q); return master.Receive(); };
 		Assert.Equal("!5;70;", ask(":5;0;"));
 		Assert.Equal("!5;" + ((PenClass)Dev.Pen[0]).tValue + ";", ask(":5;1;0;"));

@@ -936,6 +936,11 @@ namespace Menu
                 {
                 AllClear();
                 }
+            if (this.Parent == null)
+                {
+                MainForm.MForm.Controls.Add(this);
+                }
+            this.BringToFront();
             this.Visible = true;
             }
         #endregion // Public_Methods

@@ -495,6 +495,9 @@ namespace Menu
             {
                 Location = new Point(Constants_Enums.ScrXres - 10 - Width, Location.Y);
             }
+            if (this.Parent == null)
+                SELVETIX.MainForm.MForm.Controls.Add(this);
+            this.BringToFront();
             this.Show();
         }
         #endregion

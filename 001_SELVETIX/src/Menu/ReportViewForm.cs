@@ -381,16 +381,16 @@ namespace Menu
 				SyncTimeLbl2.Text=CurReport.SyncHour+":00";
 			}
 			
-      // Saved pages of a report are fixed-size records in ReportsStorage\PrjName\Index\Report.rmt.
+      // Saved pages of a report are fixed-size records in ReportsStorage\PrjName\Index\Report.selvetix.
       Dir=Constants_Enums.ReportsStorage+"\\"+MForm.Device.PrjName+"\\"+CurReport.Index;
 			// With no file there is only the live page.
-			if(!File.Exists(Dir+"\\Report.rmt"))
+			if(!File.Exists(Dir+"\\Report.selvetix"))
 			{
 				CurPageNum=1;
 				PageCount=1;
 			}else
 			{
-				file=new FileStream(Dir+"\\Report.rmt",FileMode.Open,FileAccess.Read);
+				file=new FileStream(Dir+"\\Report.selvetix",FileMode.Open,FileAccess.Read);
 				if(file==null) PageCount=0; else
 				PageCount=(uint)Math.Floor((double)file.Length/(double)CurReport.PageLength);
 				if(PageCount>0)
@@ -517,6 +517,7 @@ namespace Menu
 			CurPageNum=UInt32.MaxValue;
 			ReFresh(false);
 			timer1.Enabled=true;
+			if (this.Parent == null) MForm.Controls.Add(this);
 			this.Show();
 		}
 		

@@ -49,6 +49,8 @@ namespace SELVETIX
 			}
 			if (MenuMode)
 			{
+				// Esc/F8 выходят из панели, как в диалогах прибора; меню возвращается по Left
+				if (e.KeyCode == Keys.Escape || e.KeyCode == Keys.F8) e = new KeyEventArgs(Keys.Left);
 				string err = NewMenu.menu.OnMenuKeyDown(e);
 				if (err != "") Constants_Enums.SetErrorEvent(this, new ErrorEventArgs(err, 0));
 				return;

@@ -650,10 +650,10 @@ namespace SELVETIX
             public static int SpeedPeriod = 50; // период цикла в миллисекундах
 
             /// <summary>
-            /// With Int32.MaxValue the setpoint emulation effectively never fires unless this value
-            /// is lowered.
+            /// The setpoint test moves the value one step (Delta / 16) every pass, so a sweep
+            /// across the band around the setpoint takes 32 passes (1.6 s).
             /// </summary>
-            public static int TestUstSpeed = Int32.MaxValue; // скорость смены значений УСТАВОК
+            public static int TestUstSpeed = 1; // скорость смены значений УСТАВОК
             public static bool tRunning = true;
             public static bool ItsAlive = true;
 
