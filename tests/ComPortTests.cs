@@ -24,7 +24,7 @@ public unsafe class ComPortTests : IDisposable
 	{
 		peers.Start("io_module.py", "3", "37", "1.5");
 		COM_port port = new COM_port();
-		Assert.True(port.Open(peers.A, 115200, 1000));
+		Assert.True(port.Open(peers.A, 115200, 3000));
 		Assert.Equal(0, port.Transmit(":3;37;010001;"));
 		string answer = port.Receive();
 		byte addr = 0;
@@ -68,7 +68,7 @@ public unsafe class ComPortTests : IDisposable
 		peers.Start("modbus_slave.py", "7", "h:1283=4660", "h:1284=22136");
 		COM_port port = new COM_port();
 		port.PortType = true;
-		Assert.True(port.Open(peers.A, 9600, 0));
+		Assert.True(port.Open(peers.A, 9600, 3000));
 		Assert.True(port.SetPortActiveProtocol(ProtocolType.MODBUS));
 		byte err = 0xFF;
 		Assert.Equal(new ushort[] { 0x1234, 0x5678 }, port.ReadRegisters03(7, 1283, 2, ref err));

@@ -16,7 +16,7 @@ using Xunit;
 public unsafe class ExchangeTests : IDisposable
 {
 	readonly List<Peers> peers = new List<Peers>();
-	readonly string[] dirs = { Constants_Enums.PrjDir, Constants_Enums.StorageDir };
+	readonly string[] dirs = { Constants_Enums.PrjDir, Constants_Enums.StorageDir, Constants_Enums.ProjectsStorage };
 	DeviceVariables Dev;
 
 	Peers Peer(string script, params string[] args)
@@ -36,7 +36,7 @@ public unsafe class ExchangeTests : IDisposable
 			Constants_Enums.COMin = bus.A;
 			Constants_Enums.COMout = ext.A;
 			Constants_Enums.PrjDir = peers[0].Dir + "/";
-			Constants_Enums.StorageDir = peers[0].Dir;
+			Constants_Enums.StorageDir = Constants_Enums.ProjectsStorage = peers[0].Dir;
 			Dev = RecorderRig.NewDevice();
 			Constants_Enums.COMin = names[0];
 			Constants_Enums.COMout = names[1];
@@ -67,6 +67,7 @@ public unsafe class ExchangeTests : IDisposable
 		foreach (Peers p in peers) p.Dispose();
 		Constants_Enums.PrjDir = dirs[0];
 		Constants_Enums.StorageDir = dirs[1];
+		Constants_Enums.ProjectsStorage = dirs[2];
 	}
 
 	PeriferalsClass Module(byte addr, ushort type, params string[] channels)
@@ -266,6 +267,8 @@ public unsafe class ExchangeTests : IDisposable
 		Start(Peer(null), Peer(null));
 		Threads.StartThreads();
 		Threads.StartWatchDog();
+		Threads.PenEmulThread.ItsAlive = false;
+		Until(() => Threads.PenEmulThread.ItsAlive); // the worker runs
 		Threads.PenEmulThread.tRunning = false;
 		Until(() => Threads.PenEmul_interface == null);
 		Threads.ThreadControlThread.Work(null);

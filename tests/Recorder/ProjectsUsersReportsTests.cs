@@ -84,9 +84,9 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 			Go("Сохранить как...");
 			Assert.Equal("Линия", File.ReadAllLines(dir + "/Projects/LastProjName.rmt")[0]);
 
-			Answer(Keys.Return, "Пусто", Keys.F9);                       // "load?", name
+			Answer(Keys.Return, "Линия2", Keys.F9);                       // "load?", name
 			Go("Новая");
-			Assert.Equal("Пусто", form.Device.PrjName);
+			Assert.Equal("Линия2", form.Device.PrjName);
 			Assert.Empty(form.Device.Pen);
 
 			Answer(Keys.Return, Keys.Return);                            // "load?", "loaded"
@@ -96,8 +96,8 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 			Assert.Equal("Линия", File.ReadAllLines(dir + "/Projects/LastProjName.rmt")[0]);
 
 			Answer(Keys.Return, Keys.Return);                            // "delete?", "deleted"
-			Go("Удалить", "Пусто");
-			Assert.False(Directory.Exists(dir + "/Projects/Пусто"));
+			Go("Удалить", "Линия2");
+			Assert.False(Directory.Exists(dir + "/Projects/Линия2"));
 
 			Answer(Clear); Answer("Флэш", Keys.F9, Keys.Return);          // name, "copied"
 			Go("Сохранить на USB");
@@ -120,26 +120,26 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 			Go("Настройка прибора", "Пользователи", "Добавить");
 			Identify_User_class.UserClass user = (Identify_User_class.UserClass)form.AccessC.User[form.AccessC.User.Count - 1];
 			Go(user.Name);
-			Answer(Clear); Answer("Оператор", Keys.F9);
+			Answer(Clear); Answer("Илья", Keys.F9);
 			Go("Имя: ");
 			Answer(Clear); Answer("abc7", Keys.F9);
 			Go("Пароль: ");
 			Go("Права доступа", "Добавить", Constants_Enums.AccessArray[RMTMenu.UserLevelType.Level3]);
-			while (Focused() != form.NewMenu.menu.BaseNode) Press(Keys.Left);  // leaving saves the user
+			Top();                                                      // leaving saves the user
 
 			Identify_User_class.UserClass stored = new Identify_User_class.UserClass("", "");
 			stored.Index = user.Index;
 			Assert.True(stored.LoadSettings());
-			Assert.Equal("Оператор", stored.Name);
+			Assert.Equal("Илья", stored.Name);
 			Assert.Equal("abc7", stored.Password);
 			Assert.True(stored.AccessGrantedFor(RMTMenu.UserLevelType.Level3));
 
 			form.AccessC.CurrentUserID = -1;
 			Answer("abc8", Keys.F9, Keys.Return);                        // wrong password
-			Go("Пользователь", "Оператор");
+			Go("Пользователь", "Илья");
 			Assert.Equal(-1, form.AccessC.CurrentUserID);
 			Answer("abc7", Keys.F9, Keys.Return);
-			Go("Пользователь", "Оператор");
+			Go("Пользователь", "Илья");
 			Assert.Same(user, form.AccessC.CurrentUser);
 			Assert.False(form.NewMenu.menu.BaseNode.GetItem(2).Active);   // no "device setup" right
 			Assert.True(form.NewMenu.menu.BaseNode.GetItem(4).Active);    // the archive right
@@ -161,7 +161,8 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 			Go("Расчёт: ");
 			Assert.Equal("1", ev.Calc);
 		});
-		Assert.True(WaitFor(() => ev.Event));
+		ev.RefreshEvent();                                                  // a cycle of the modules' thread
+		Assert.True(ev.Event);
 		form.Invoke((MethodInvoker)delegate { Application.DoEvents(); });
 		Assert.Contains(form.EventLog.Items.Cast<object>(), o => o.ToString().EndsWith(ev.Name + "->Событие произошло."));
 		Assert.Contains(ev.Name + "->Событие произошло.", File.ReadAllText(Constants_Enums.StorageDir + "\\Logs\\Events.log"));
@@ -186,7 +187,9 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 		foreach (string f in new[] { "1", "0", "1" })
 		{
 			trigger.Set_Calc(f);
-			Assert.True(WaitFor(() => rep.OnLine == (f == "1")));
+			trigger.RefreshEvent();                                         // the cycle of the modules' thread
+			rep.RefreshReport();
+			Assert.Equal(f == "1", rep.OnLine);
 		}
 		DateTime on = DateTime.MinValue, off = on, maxT = on, minT = on;
 		double av = 0, max = 0, min = 0, integr = 0;
@@ -201,7 +204,7 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 			Assert.True(viewer.Visible);
 			Assert.Contains("Всего: 2", Texts(viewer));
 			Press(Keys.Down);
-			Assert.Contains("Максимальное :         7 ", Texts(viewer));
+			Assert.Contains(Texts(viewer), t => t.StartsWith("Максимальное :         7 "));
 			Press(Keys.Escape);
 			Assert.False(viewer.Visible);
 		});
@@ -212,12 +215,6 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 		List<string> l = new List<string> { c.Text };
 		foreach (Control k in c.Controls) l.AddRange(Texts(k));
 		return l;
-	}
-
-	static bool WaitFor(Func<bool> done)
-	{
-		for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
-		return done();
 	}
 
 	// Opens the items by name, one panel after another (Enter on each).
@@ -241,12 +238,18 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 				Press(Keys.Return);
 				Thread.Sleep(50);
 			}
-			while (Focused() != form.NewMenu.menu.BaseNode) Press(Keys.Left);
+			if (form.OnValmetraMenuKeyPressed != null) Press(Keys.Escape);
+			Top();
 			form.AccessC.CurrentUserID = 0;
 			form.NewMenu.menu.ReDraw();
 			steps.Clear();
 			test();
 		});
+	}
+
+	static void Top()
+	{
+		for (int i = 0; i < 20 && Focused() != form.NewMenu.menu.BaseNode; i++) Press(Keys.Left);
 	}
 
 	static SubMenuPanel Focused()

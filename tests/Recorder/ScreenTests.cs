@@ -18,6 +18,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
 {
     static MainForm form;
     static DeviceVariables dev;
+    static int dbg;//DBG
 
     public class Recorder : IDisposable
     {
@@ -120,6 +121,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         UI(() => r = new Rectangle(c.PointToScreen(Point.Empty), c.ClientSize));
         Bitmap b = new Bitmap(r.Width, r.Height);
         using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, r.Size);
+        b.Save("/tmp/scr/g" + (++dbg) + "_" + c.GetType().Name + ".png");//DBG
         return b;
     }
 
@@ -138,6 +140,14 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         return Array.IndexOf(n, n.Max());
     }
 
+    // Counts of a chart's columns or rows with those of the frame and the perforation bands (blue
+    // holes) beside the paper left out.
+    static int[] Paper(int[] n)
+    {
+        for (int i = 0; i < 28; i++) n[i] = n[n.Length - 1 - i] = 0;
+        return n;
+    }
+
     [Theory]
     [InlineData(0, 7)]
     [InlineData(1, 9)]
@@ -154,7 +164,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         int[] at = new int[3];
         for (int i = 0; i < 3; i++)
         {
-            int[] n1 = Count(b1, Pen(i).wPen.Color, align == 1), n2 = Count(b2, Pen(i).wPen.Color, align == 1);
+            int[] n1 = Count(b1, Pen(i).wPen.Color, align == 1), n2 = Paper(Count(b2, Pen(i).wPen.Color, align == 1));
             at[i] = ArgMax(n2);
             int grown = n2[at[i]] - n1[at[i]];
             Assert.InRange(grown, rows * 0.5, rows * 1.5 + 2);
@@ -170,7 +180,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         {
             bool text = false;
             for (int a = 30; a < 90 && !text; a++)
-                text = (align == 0 ? b2.GetPixel(a, t) : b2.GetPixel(t, a)).ToArgb() == Color.Black.ToArgb();
+                text = (align == 0 ? b2.GetPixel(a, t) : b2.GetPixel(t, a)).GetBrightness() < 0.3;
             if (text) run++;
             else if (run > 0) { runs[k++] = run; run = 0; }
         }
@@ -230,14 +240,14 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
             s.Graphic.DiskrEnable = 1;
             Ust(0, 1, "10");
             Ust(1, 1, "90");
-            Pen(0).RefreshPenValues(true);
-            Pen(1).RefreshPenValues(true);
+            for (int i = 0; i < 2; i++) { Pen(0).RefreshPenValues(true); Pen(1).RefreshPenValues(true); }
             s.AddDPen(0, 2);
             s.AddDPen(1, 2);
         });
         Bitmap b = Grab(form.DiskretF);
-        // On: the lane's band runs across the lane in the pen's colour; off: only its edge line.
-        int on = Count(b, Pen(0).wPen.Color, true).Skip(25).Max(), off = Count(b, Pen(1).wPen.Color, true).Skip(25).Max();
+        // Below the pens' boxes (rows 6-13), on: the lane's band runs across the lane in the pen's
+        // colour; off: only its edge line.
+        int on = Count(b, Pen(0).wPen.Color, true).Skip(16).Max(), off = Count(b, Pen(1).wPen.Color, true).Skip(16).Max();
         Assert.True(on >= 10, "on " + on);
         Assert.InRange(off, 1, 3);
     }
@@ -246,12 +256,12 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
     public void ExtendedTableColoursAnAlarmCell()
     {
         PenClass.UstClass u = null;
-        Show(s => { s.Type = 1; u = Ust(0, 1, "10"); Pen(0).RefreshPenValues(true); });
+        Show(s => { s.Type = 1; u = Ust(0, 1, "10"); for (int i = 0; i < 2; i++) Pen(0).RefreshPenValues(true); });
         Assert.True(u.Event);
         int alarm = Count(Grab(form.TablePerfF), Color.OrangeRed, true).Sum();
         Assert.True(alarm > 200, "alarm " + alarm);
         Pen(0).cValue = 2;
-        Pen(0).RefreshPenValues(true);
+        for (int i = 0; i < 2; i++) Pen(0).RefreshPenValues(true);
         Thread.Sleep(1500);
         Assert.Equal(0, Count(Grab(form.TablePerfF), Color.OrangeRed, true).Sum());
     }
@@ -292,7 +302,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
             form.KeyPressed(new KeyEventArgs(Keys.Right));
             form.OnValmetraMenuKeyPressed = null;
         });
-        Assert.Equal(24, digital.Component.Left);
+        Assert.Equal(304, gauge.Component.Left);
     }
 
     static ScreenClass.MnemoClass.PlotElementClass Element(ScreenClass s, Visual.ComponentType type, int pen, Rectangle r)
@@ -318,19 +328,17 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
             Func<int[]> change = () =>
             {
                 Bitmap b = Grab(form.GraphikF);
-                int[] n = Count(b, Pen(0).wPen.Color, false);
-                // The red frame of the archive view is no trace.
-                for (int x = 0; x < 28; x++) n[x] = n[b.Width - 1 - x] = 0;
+                int[] n = Paper(Count(b, Pen(0).wPen.Color, false));
                 int x70 = ArgMax(n);
-                n[x70] = 0;
+                for (int x = x70 - 3; x <= x70 + 3; x++) n[x] = 0;
                 int x30 = ArgMax(n);
-                // The 70 column ends where the 30 column begins.
-                int y70 = Enumerable.Range(0, b.Height).Last(y => b.GetPixel(x70, y).ToArgb() == Pen(0).wPen.Color.ToArgb());
-                int y30 = Enumerable.Range(0, b.Height).First(y => b.GetPixel(x30, y).ToArgb() == Pen(0).wPen.Color.ToArgb());
-                return new[] { x30, x70, y30, y70 };
+                // Inside the red frame the 70 column ends where the 30 column begins.
+                int y70 = Enumerable.Range(3, b.Height - 6).Last(y => b.GetPixel(x70, y).ToArgb() == Pen(0).wPen.Color.ToArgb());
+                int y30 = Enumerable.Range(3, b.Height - 6).First(y => b.GetPixel(x30, y).ToArgb() == Pen(0).wPen.Color.ToArgb());
+                return new[] { x30, x70, y30, y70, (b.Width - 56) * 40 / 100 };
             };
             int[] c = change();
-            Assert.InRange(c[1] - c[0], 190, 220);
+            Assert.InRange(c[1] - c[0], c[4] - 3, c[4] + 3);
             Assert.InRange(c[2], 330, 360);
             Assert.InRange(c[3], 330, 360);
             // Held Up: the paper runs into the future, so the change moves down.

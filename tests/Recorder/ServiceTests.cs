@@ -55,7 +55,7 @@ public class RecorderUi : IDisposable
 	{
 		Threads.StopWatchDog();
 		Threads.StopThreads();
-		if (Ui.IsAlive) Form.Invoke(new MethodInvoker(Form.Close));
+		if (Ui.IsAlive && !Form.IsDisposed) Form.Invoke(new MethodInvoker(Form.Close));
 		Ui.Join(10000);
 		MainForm.MForm = null;
 		Constants_Enums.USBStorageDir = paths[0];
@@ -174,7 +174,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 	{
 		string clock = Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "coredll-clock");
 		string saved = File.Exists(clock) ? File.ReadAllText(clock) : null;
-		int year = DateTime.Now.Year;
+		int year = form.Device.Now_Time.Year;
 		try
 		{
 			r.OnUi(() =>
@@ -202,7 +202,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			r.Open("Архив", "Параметры архивации");
 			MenuItemClass start = r.Focused().GetItem(3);
 			string old = start.GetValStr();
-			r.Answer(Keys.Up, Keys.Right, Keys.Up, Keys.Up, Keys.Return);
+			r.Answer(Keys.None, Keys.Up, Keys.Right, Keys.Up, Keys.Up, Keys.Return);   // after its first paint
 			r.Open("Время начала: ");
 			Assert.Equal("01:02:00", start.GetValStr().Substring(0, 8));
 			Assert.NotEqual(old, start.GetValStr());
@@ -255,6 +255,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			r.Open("Тест клавиатуры");
 			Menu.KeyboardTestForm keyb = form.Controls.OfType<Menu.KeyboardTestForm>().Single();
 			Assert.True(keyb.Visible);
+			Assert.Equal(0, form.Controls.GetChildIndex(keyb));            // over the menu
 			r.Press(Keys.Up, Keys.Escape, Keys.Escape);
 			Assert.False(keyb.Visible);
 			Assert.Null(form.OnValmetraMenuKeyPressed);
@@ -289,10 +290,182 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			PenClass pen = form.Device.Pen.Count > 0 ? (PenClass)form.Device.Pen[0] : form.Device.AddPen("");
 			string old = pen.Calc;
 			r.Open("Настройка прибора", "Перья", pen.Name);
-			r.Answer("+(", Keys.F9, Keys.Return);
+			r.Answer(Typed("2*(3"));
+			r.Answer(Keys.Return);
 			r.Open("Расчёт: ");
 			Assert.Contains(Constants_Enums.ErrFuncText.Trim(), String.Join(" ", r.Seen.ToArray()));
 			pen.Set_Calc(old);
 		});
+	}
+	// Records 0..5 every 20 s from midnight of 01.01.2020 for the first pen of the selected screen,
+	// which is shown as archive data.
+	PenClass ArchivedPen(DateTime t0)
+	{
+		DeviceVariables dev = form.Device;
+		ScreenClass scr = dev.SelectedScreen() ?? dev.AddScreen("");
+		if (scr.Pen.Count == 0)
+		{
+			dev.AddPen("");
+			scr.AddPen(dev.Pen.Count - 1, 0);
+		}
+		dev.TypeOfScreenData = 1;
+		scr.Graphic.Visible = 1;
+		scr.Type = 0;
+		PenClass pen = (PenClass)scr.Pen[0];
+		lock (pen)
+		{
+			for (int i = 0; i < 6; i++) pen.arDB.Add(new DB.PenData(t0.AddSeconds(i * 20), i, 0));
+			Assert.True(dev.DataBase.AddBlock(pen), dev.DataBase.LastErrorMsg);
+		}
+		return pen;
+	}
+
+	object[] Typed(string text)
+	{
+		return Enumerable.Repeat((object)Keys.Back, 20).Concat(new object[] { text, Keys.F9 }).ToArray();
+	}
+
+	[Fact]
+	public void ArchiveSearchFindsTheFirstRecordAtOrAfterATime()
+	{
+		DateTime t0 = new DateTime(2020, 1, 1);
+		ArchivedPen(t0);
+		try
+		{
+			r.OnUi(() =>
+			{
+				r.Press(Keys.Escape);                                    // out of the menu, to the archive search
+				Menu.ArhivFindForm find = form.Controls.OfType<Menu.ArhivFindForm>().Single();
+				Assert.True(find.Visible);
+				Assert.Equal(0, form.Controls.GetChildIndex(find));
+				r.Press(Keys.Down, Keys.Down, Keys.Down);                // minimum time
+				r.Answer(Typed("01.01.2020 00:00:30"));
+				r.Press(Keys.Return);
+				r.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down);
+				r.Answer(Keys.Right, Keys.Return);                       // found: don't jump to it
+				r.Press(Keys.Return);
+				Assert.Contains("Время: 01.01.2020 00:00:40; Значение: 2;", String.Join(" ", r.Seen.ToArray()));
+
+				r.Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up);
+				r.Answer(Typed("01.01.2099 00:00:00"));
+				r.Press(Keys.Return);
+				r.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down);
+				r.Answer(Keys.Return);
+				r.Press(Keys.Return);
+				Assert.Contains(Constants_Enums.ArhNoFindText, r.Seen.Last());
+				r.Press(Keys.Escape);
+				Assert.False(find.Visible);
+			});
+		}
+		finally
+		{
+			form.Device.TypeOfScreenData = 0;
+			form.Device.DataBase.DelDays(form.Device.PrjName, t0);
+		}
+	}
+
+	static void Key(Form f, Keys k)
+	{
+		typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { new KeyEventArgs(k) });
+		Application.DoEvents();
+	}
+
+	[Fact]
+	public void ArchiveDayCopiedToUsbAndDeleted()
+	{
+		DateTime t0 = new DateTime(2020, 1, 1);
+		PenClass pen = ArchivedPen(t0);
+		string prj = form.Device.PrjName;
+		try
+		{
+			r.OnUi(() =>
+			{
+				typeof(Identify_User_class.UserClass).GetField("pSupervizored", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form.AccessC.CurrentUser, true);
+				form.NewMenu.menu.ReDraw();
+				r.Open("Архив", "Работа с архивами");
+				Menu.MemoryStateForm msf = Application.OpenForms.OfType<Menu.MemoryStateForm>().Single();
+				msf.Refresh();
+				for (int i = msf.DirList.IndexOf(prj); i > 0; i--) Key(msf, Keys.Down);
+				Key(msf, Keys.Return);
+				ArhivDataSelect sel = Application.OpenForms.OfType<ArhivDataSelect>().Single();
+				ListBox days = sel.Controls.OfType<ListBox>().Single();
+				while (!days.SelectedItem.ToString().StartsWith("01.01.2020")) Key(sel, Keys.Down);
+				r.Answer(Keys.Return);
+				Key(sel, Keys.Return);
+				Assert.True(File.Exists(Path.Combine(r.Usb, "ARHrep", form.Device.Name, prj, "DB", pen.DBName, "20200101.dat")));
+				r.Answer(Keys.Return);
+				Key(sel, Keys.F1);
+				Assert.DoesNotContain(t0, form.Device.DataBase.GetDays(prj).Cast<DateTime>());
+				Key(sel, Keys.Escape);
+				Key(msf, Keys.Escape);
+				Assert.False(msf.Visible);
+			});
+		}
+		finally
+		{
+			form.Device.TypeOfScreenData = 0;
+			form.Device.DataBase.DelDays(prj, t0);
+		}
+	}
+
+	[Fact]
+	public void ReportCopiedToUsb()
+	{
+		ReportClass rep = form.Device.Report.Count > 0 ? (ReportClass)form.Device.Report[0] : form.Device.AddReport("");
+		string dir = Constants_Enums.ReportsStorage + "/" + form.Device.PrjName + "/" + rep.Index;
+		bool made = !File.Exists(dir + "/Report.selvetix");
+		Directory.CreateDirectory(dir);
+		if (made) File.WriteAllText(dir + "/Report.selvetix", "page");
+		try
+		{
+			r.OnUi(() =>
+			{
+				r.Open("Копирование отчётов");
+				Menu.MemoryStateForm msf = Application.OpenForms.OfType<Menu.MemoryStateForm>().Single();
+				msf.Refresh();
+				r.Answer(Keys.Return);
+				Key(msf, Keys.Return);
+				Key(msf, Keys.Escape);
+			});
+			string copy = Directory.GetFiles(r.Usb + "/ARHrep", "Report.rmt", SearchOption.AllDirectories).Single();
+			Assert.Equal(File.ReadAllText(dir + "/Report.selvetix"), File.ReadAllText(copy));
+		}
+		finally
+		{
+			if (made) Directory.Delete(dir, true);
+		}
+	}
+}
+
+// The update mode ends the recorder with Application.Exit, which closes every form of the process:
+// it runs in an application domain of its own.
+public class UpdateModeTests
+{
+	public class Run : MarshalByRefObject
+	{
+		public string[] Update()
+		{
+			RecorderUi r = new RecorderUi();
+			Directory.CreateDirectory(r.Usb + "/Update");
+			File.WriteAllLines(r.Usb + "/Update/Update.rmt", new[] { "9.9.9", "01.01.2030" });
+			r.OnUi(() =>
+			{
+				r.Answer(Keys.Return, Keys.Return);                      // the versions, then "yes"
+				r.Open("Настройка прибора", "Настройки прибора", "Обновление ПО");
+			});
+			Directory.Delete(r.Usb, true);
+			return new[] { r.Form.IsDisposed.ToString(), (Threads.General_interface == null).ToString(), r.Seen[0], r.Seen[1] };
+		}
+	}
+
+	[Fact]
+	public void NewerUpdateOnUsbStopsTheRecorder()
+	{
+		AppDomain domain = AppDomain.CreateDomain("update", null, AppDomain.CurrentDomain.SetupInformation);
+		string[] result = ((Run)domain.CreateInstanceAndUnwrap(typeof(Run).Assembly.FullName, typeof(Run).FullName)).Update();
+		Assert.Equal("True", result[0]);
+		Assert.Equal("True", result[1]);
+		Assert.Contains("9.9.9", result[2]);
+		Assert.Contains(Constants_Enums.UpdateText0, result[3]);
 	}
 }

@@ -41,7 +41,7 @@ public class StartTests
 			Assert.Same(f.Device, Threads.Device);
 			Assert.Equal("Линия 1", f.Device.PrjName);
 			Assert.Equal("Boiler", f.Device.DeviceName);
-			Assert.Equal("Operator", ((NamesClass)f.AccessC.User[0]).Name);
+			Assert.Equal("Operator", ((NamesClass)f.AccessC.User[1]).Name);
 			Assert.NotNull(Threads.PenEmul_interface);
 			f.Invoke(new MethodInvoker(delegate { f.KeyPressed(new KeyEventArgs(Keys.Return)); }));
 			Assert.True(f.MenuMode);

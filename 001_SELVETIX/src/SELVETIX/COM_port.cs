@@ -63,6 +63,7 @@ namespace SELVETIX
 			{
 				sp = new SerialPort(portName, baudRate, (System.IO.Ports.Parity)Parity, 8, StopBits == 0 ? System.IO.Ports.StopBits.One : System.IO.Ports.StopBits.Two);
 				sp.Open();
+				sp.PinChanged += OnPinChanged;
 				port = sp.BaseStream;
 			}
 			catch
@@ -211,6 +212,18 @@ namespace SELVETIX
 			}
 		}
 
+		// изменение модемных линий (у псевдотерминала их нет)
+		void OnPinChanged(object sender, SerialPinChangedEventArgs e)
+		{
+			InputEventHandler h = InputEvent;
+			SerialPort sp = (SerialPort)sender;
+			if (h == null) return;
+			if (e.EventType == SerialPinChange.CtsChanged) h(this, new PortInputEventArgs(InputSignals.CTS, sp.CtsHolding));
+			if (e.EventType == SerialPinChange.DsrChanged) h(this, new PortInputEventArgs(InputSignals.DSR, sp.DsrHolding));
+			if (e.EventType == SerialPinChange.CDChanged) h(this, new PortInputEventArgs(InputSignals.DCD, sp.CDHolding));
+			if (e.EventType == SerialPinChange.Ring) h(this, new PortInputEventArgs(InputSignals.RI, true));
+		}
+
 		bool Write(byte[] b)
 		{
 			Stream s = port;
@@ -352,17 +365,23 @@ namespace SELVETIX
 		}
 
 		/// <summary>
-		/// Разбор запроса ":адрес;тип;поле1;поле2;поле3;"; возвращает число полей, 0 - не запрос
+		/// Разбор запроса ":адрес;тип;поле1;поле2;поле3;"; возвращает число полей, 0 - не запрос.
+		/// Поле в скобках (команда модулю для ComWritePar) может содержать ';'.
 		/// </summary>
 		public int ReqestAnalize(string parcel, ref byte addr, ref byte type, ref string p1, ref string p2, ref string p3)
 		{
 			if (parcel == null || parcel.Length < 4 || parcel[0] != ':' || !parcel.EndsWith(";")) return 0;
-			string[] f = parcel.Substring(1, parcel.Length - 2).Split(';');
-			if (f.Length < 2 || !byte.TryParse(f[0], out addr) || !byte.TryParse(f[1], out type)) return 0;
-			p1 = f.Length > 2 ? f[2] : "";
-			p2 = f.Length > 3 ? f[3] : "";
-			p3 = f.Length > 4 ? f[4] : "";
-			return f.Length;
+			List<string> f = new List<string>();
+			for (int i = 1, e; i < parcel.Length; i = e + 1)
+			{
+				e = parcel.IndexOf(';', parcel[i] == '(' && parcel.IndexOf(')', i) > 0 ? parcel.IndexOf(')', i) : i);
+				f.Add(parcel.Substring(i, e - i));
+			}
+			if (f.Count < 2 || !byte.TryParse(f[0], out addr) || !byte.TryParse(f[1], out type)) return 0;
+			p1 = f.Count > 2 ? f[2] : "";
+			p2 = f.Count > 3 ? f[3] : "";
+			p3 = f.Count > 4 ? f[4] : "";
+			return f.Count;
 		}
 
 		/// <summary>

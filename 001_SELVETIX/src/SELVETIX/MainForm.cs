@@ -131,8 +131,8 @@ namespace SELVETIX
 		}
 
 		/// <summary>
-		/// Пользователи из ProjectsStorage\Users\&lt;индекс&gt;\User.rmt; если их нет, остаётся
-		/// администратор по умолчанию.
+		/// Пользователи из ProjectsStorage\Users\&lt;индекс&gt;\User.rmt, после администратора по
+		/// умолчанию (индекс 0), которого заменяет только его сохранённая запись.
 		/// </summary>
 		void LoadUsers()
 		{
@@ -148,8 +148,8 @@ namespace SELVETIX
 				user.Index = idx;
 				if (user.LoadSettings()) users.Add(idx, user);
 			}
-			if (users.Count == 0) return;
-			AccessC.User.Clear();
+			// Администратор (индекс 0) остаётся, если его настройки не сохранены
+			if (users.ContainsKey(0)) AccessC.User.Clear();
 			foreach (Identify_User_class.UserClass user in users.Values) AccessC.User.Add(user);
 			AccessC.User.TrimToSize();
 		}
