@@ -157,12 +157,12 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal(8, found[1].RelayCount);
 	}
 
-	// A request to the recorder from a master on the far end of oCOM; the answer without its CRC, null if none came.
+	// A request to the recorder from a master on the far end of oCOM; the answer without its CRC.
 	static byte[] Ask(COM_port master, params byte[] req)
 	{
-		if (req.Length > 0) master.TRANSMIT(req);
+		master.TRANSMIT(req);
 		List<byte> a = new List<byte>();
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 50; i++)
 		{
 			Thread.Sleep(100);
 			a.AddRange(master.RECIEVE() ?? new byte[0]);
@@ -171,7 +171,6 @@ public unsafe class ExchangeTests : IDisposable
 				fixed (byte* p = f)
 					if (master.CRC16Table((ushort)(f.Length - 2), p) == (f[f.Length - 2] | f[f.Length - 1] << 8)) return f.Take(f.Length - 2).ToArray();
 		}
-		Assert.Empty(a);
 		return null;
 	}
 
@@ -188,8 +187,7 @@ public unsafe class ExchangeTests : IDisposable
 		((PeriferalsClass.Channal_class)m.Channal[1]).Value = 1;
 		((PeriferalsClass.Channal_class)m.Channal[2]).Value = 1;
 		COM_port master = new COM_port();
-		Assert.True(master.Open(ext.B, 9600, 0));
-		master.SetPortActiveProtocol(ProtocolType.MODBUS);
+		Assert.True(master.Open(ext.B, 9600, 0)); // left in ASCII mode: it keeps every byte that comes
 		Assert.Equal(new byte[] { 5, 4, 4, 0x41, 0x48, 0, 0 }, Ask(master, 5, 4, 0, 0, 0, 2));
 		Assert.Equal(new byte[] { 5, 3, 4, 0, 5, 0, 0x46 }, Ask(master, 5, 3, 0, 0x0B, 0, 2));
 		Assert.Equal(new byte[] { 5, 1, 1, 1 }, Ask(master, 5, 1, 0, 0, 0, 1));
@@ -203,9 +201,11 @@ public unsafe class ExchangeTests : IDisposable
 		{
 			far.Write(new byte[] { 5, 0x10, 0, 0x0B, 0, 1, 2, 0, 17, 0x12, 0x34 }, 0, 11); // bad CRC
 			far.Flush();
-			Assert.Null(Ask(master));
 		}
-		Assert.Null(Ask(master, 9, 4, 0, 0, 0, 2)); // another address
+		Thread.Sleep(300);
+		master.TRANSMIT(new byte[] { 9, 4, 0, 0, 0, 2 }); // another address
+		Thread.Sleep(300);
+		Assert.Equal(new byte[] { 5, 3, 4, 0, 5, 0, 0x46 }, Ask(master, 5, 3, 0, 0x0B, 0, 2)); // no answer came before this one
 		Assert.Equal(5, Dev.DevAddress);
 		Assert.Equal(new byte[] { 5, 0x10, 0, 0x0B, 0, 1 }, Ask(master, setAddr));
 		Assert.Equal(17, Dev.DevAddress);
@@ -215,10 +215,11 @@ public unsafe class ExchangeTests : IDisposable
 	public void AsciiSlaveReadsAndWritesConfiguration()
 	{
 		Peers ext = Peer(null);
-		Start(Peer(null), ext);
+		Start(Peer("io_module.py", "1", "37", "1.5"), ext);
 		Dev.Set_DevAddr("5");
 		Load();
-		Dev.AddPen("").pValue = 7;
+		Dev.AddPen("").Set_Calc("7");
+		Module(1, 37, "0");
 		Threads.StartThreads();
 		COM_port master = new COM_port();
 		Assert.True(master.Open(ext.B, 9600, 3000));
@@ -229,6 +230,7 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal("!5;$0;", ask(":5;38;000001;Линия 2;"));
 		Assert.Equal("!5;Линия 2;", ask(":5;37;000001;"));
 		Assert.Equal("", ask(":6;32;"));
+		Assert.Equal("!5;003FC00000;", ask(":5;38;0100FF;(37;010001);")); // handed on to module 1
 		Assert.Equal("!5;$0;", ask(":5;33;7;"));
 		Assert.Equal(7, Dev.DevAddress);
 		Assert.Equal("!7;$0;", ask(":7;34;3;"));

@@ -18,7 +18,6 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
 {
     static MainForm form;
     static DeviceVariables dev;
-    static int dbg;//DBG
 
     public class Recorder : IDisposable
     {
@@ -121,7 +120,6 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         UI(() => r = new Rectangle(c.PointToScreen(Point.Empty), c.ClientSize));
         Bitmap b = new Bitmap(r.Width, r.Height);
         using (Graphics g = Graphics.FromImage(b)) g.CopyFromScreen(r.Location, Point.Empty, r.Size);
-        b.Save("/tmp/scr/g" + (++dbg) + "_" + c.GetType().Name + ".png");//DBG
         return b;
     }
 

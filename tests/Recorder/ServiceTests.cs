@@ -15,20 +15,30 @@ using SELVETIX;
 using SELVETIX.Variables;
 using Xunit;
 
-// The main form as Main builds it, its message loop on its own thread, the USB stick in a temp folder.
+// The main form as Main builds it, with its message loop on its own thread.
 public class RecorderUi : IDisposable
 {
 	public MainForm Form;
 	public Thread Ui;
-	public readonly string Usb = Path.Combine(Path.GetTempPath(), "usb" + Guid.NewGuid().ToString("N"));
-	readonly string[] paths = { Constants_Enums.USBStorageDir, Constants_Enums.UpdateDir, Constants_Enums.UpdateFile };
+	public readonly string Dir = Path.Combine(Path.GetTempPath(), "service" + Guid.NewGuid().ToString("N"));
+	public string Usb { get { return Dir + "/usb"; } }
+	readonly string[] paths = { Constants_Enums.StorageDir, Constants_Enums.ProjectsStorage, Constants_Enums.PrjDir, Constants_Enums.ReportsStorage,
+		Constants_Enums.USBStorageDir, Constants_Enums.UpdateDir, Constants_Enums.UpdateFile };
 	readonly Queue<object> steps = new Queue<object>();
 	public readonly List<string> Seen = new List<string>();
 	int idle;
 
+	// A project of its own in a folder of the test, as StartTests does; the USB stick is a folder too.
 	public RecorderUi()
 	{
 		Directory.CreateDirectory(Usb);
+		Directory.CreateDirectory(Dir + "/Projects/Сервис");
+		File.WriteAllLines(Dir + "/Projects/LastProjName.rmt", new[] { "Сервис", "46", "[46]PMT59" });
+		File.WriteAllLines(Dir + "/Projects/Сервис/Device.rmt", new[] { "Service", "5" });
+		Constants_Enums.StorageDir = Dir;
+		Constants_Enums.ProjectsStorage = Dir + "\\Projects";
+		Constants_Enums.PrjDir = Dir + "\\Projects\\";
+		Constants_Enums.ReportsStorage = Dir + "\\Reports";
 		Constants_Enums.USBStorageDir = Usb;
 		Constants_Enums.UpdateDir = Usb + "\\Update";
 		Constants_Enums.UpdateFile = Usb + "\\Update\\Update.rmt";
@@ -55,13 +65,20 @@ public class RecorderUi : IDisposable
 	{
 		Threads.StopWatchDog();
 		Threads.StopThreads();
-		if (Ui.IsAlive && !Form.IsDisposed) Form.Invoke(new MethodInvoker(Form.Close));
-		Ui.Join(10000);
+		if (Ui.IsAlive && !Form.IsDisposed)
+		{
+			Form.Invoke(new MethodInvoker(Form.Close));
+			Ui.Join(10000);
+		}
 		MainForm.MForm = null;
-		Constants_Enums.USBStorageDir = paths[0];
-		Constants_Enums.UpdateDir = paths[1];
-		Constants_Enums.UpdateFile = paths[2];
-		Directory.Delete(Usb, true);
+		Constants_Enums.StorageDir = paths[0];
+		Constants_Enums.ProjectsStorage = paths[1];
+		Constants_Enums.PrjDir = paths[2];
+		Constants_Enums.ReportsStorage = paths[3];
+		Constants_Enums.USBStorageDir = paths[4];
+		Constants_Enums.UpdateDir = paths[5];
+		Constants_Enums.UpdateFile = paths[6];
+		Directory.Delete(Dir, true);
 	}
 
 	// Runs on the form's thread, from the top panel of the menu, as the administrator.
@@ -172,8 +189,9 @@ public class ServiceTests : IClassFixture<RecorderUi>
 	[Fact]
 	public void DateAndTimeSetThroughTheDeviceClockAreShown()
 	{
-		string clock = Path.Combine(Environment.GetEnvironmentVariable("TMPDIR") ?? "/tmp", "coredll-clock");
-		string saved = File.Exists(clock) ? File.ReadAllText(clock) : null;
+		// The stand-in keeps the clock in $TMPDIR/coredll-clock: this process gets a clock of its own.
+		string tmp = Environment.GetEnvironmentVariable("TMPDIR");
+		Environment.SetEnvironmentVariable("TMPDIR", r.Dir);
 		int year = form.Device.Now_Time.Year;
 		try
 		{
@@ -189,7 +207,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 		}
 		finally
 		{
-			if (saved == null) File.Delete(clock); else File.WriteAllText(clock, saved);
+			Environment.SetEnvironmentVariable("TMPDIR", tmp);
 			form.Device.Set_Time(Menu.Time.GetDateTime());
 		}
 	}
@@ -297,6 +315,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			pen.Set_Calc(old);
 		});
 	}
+
 	// Records 0..5 every 20 s from midnight of 01.01.2020 for the first pen of the selected screen,
 	// which is shown as archive data.
 	PenClass ArchivedPen(DateTime t0)
@@ -439,6 +458,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 
 // The update mode ends the recorder with Application.Exit, which closes every form of the process:
 // it runs in an application domain of its own.
+[Collection("Recorder")]
 public class UpdateModeTests
 {
 	public class Run : MarshalByRefObject
@@ -453,7 +473,7 @@ public class UpdateModeTests
 				r.Answer(Keys.Return, Keys.Return);                      // the versions, then "yes"
 				r.Open("Настройка прибора", "Настройки прибора", "Обновление ПО");
 			});
-			Directory.Delete(r.Usb, true);
+			r.Dispose();
 			return new[] { r.Form.IsDisposed.ToString(), (Threads.General_interface == null).ToString(), r.Seen[0], r.Seen[1] };
 		}
 	}

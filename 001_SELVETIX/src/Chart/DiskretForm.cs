@@ -97,7 +97,8 @@ namespace Chart
 				string Name = "";
 				ThreadPMoveRunning = true;
 				if (Align == gAlign.Vertical) {
-					// Shifts the whole paper area one pixel toward the top edge. The grid and name
+					// Shifts the whole paper area one pixel away from the top edge (target first, as in
+					// BitBlt), in step with the trend paper. The grid and name
 					// counters below advance by the same single pixel, so every call must be
 					// exactly one step.
 					Graphik.CopyGraphics(Graphik, LBorder, TPBorder, RBorder-LBorder+1, BPBorder-TPBorder, LBorder, TPBorder - 1);

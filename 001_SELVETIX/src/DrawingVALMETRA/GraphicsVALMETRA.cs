@@ -372,7 +372,7 @@ namespace DrawingVALMETRA
         /// As BitBlt, target first: copies w by h pixels at (x, y) of src to (destX, destY) here; the areas may
         /// overlap, which is how the charts move their paper by one row.
         /// </summary>
-        public void CopyGraphics(GraphicsVALMETRA src, int x, int y, int w, int h, int destX, int destY)
+        public void CopyGraphics(GraphicsVALMETRA src, int destX, int destY, int w, int h, int x, int y)
         {
             lock (this)
             {

@@ -126,6 +126,7 @@ namespace SELVETIX
 			StartForm.LoadLogAdd("Запуск потоков...");
 			Threads.StartThreads();
 			Threads.StartWatchDog();
+			Device.KeyWasPressed(); // заставка отсчитывает время ожидания от запуска
 			StartForm.LoadLogAdd("Запуск завершён.");
 			this.Shown += new EventHandler(MainForm_Shown);
 		}
