@@ -109,7 +109,7 @@ public class MenuJobsTests : IDisposable
 			Assert.Equal(1, Device.ActiveScreen);
 			Assert.True(form.TablePerfF.Visible);
 			Assert.False(form.GraphikF.Visible);
-			for (int i = 0; i < 50 && Device.ActiveScreen == 1; i++) Press(Keys.Right);  // once the screen is drawn
+			for (int i = 0; i < 50 && Device.ActiveScreen == 1; i++) { Press(Keys.Right); Thread.Sleep(100); }  // once the screen is drawn
 			Assert.Equal(0, Device.ActiveScreen);
 			Assert.True(form.GraphikF.Visible);
 		});
