@@ -4,16 +4,15 @@
 // where the job changes the configuration, restarts the recorder on the same folder and finds the change.
 // The project's I/O module answers on the internal bus (stubs/peers/io_module.py). Run with tests/env.sh under Xvfb.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MenuVALMETRA;
 using SELVETIX;
 using SELVETIX.Variables;
 using Xunit;
+using static DialogKeys;
 
 [Collection("Recorder")]
 public class MenuJobsTests : IDisposable
@@ -325,52 +324,5 @@ public class MenuJobsTests : IDisposable
 			steps.Clear();
 			test();
 		});
-	}
-
-	static SubMenuPanel Focused()
-	{
-		SubMenuPanel p = form.NewMenu.menu.BaseNode;
-		while (!p.Focused && p.SelectedItem != null && p.SelectedItem.NextPanel != null) p = p.SelectedItem.NextPanel;
-		return p;
-	}
-
-	static void Press(Keys k)
-	{
-		form.KeyPressed(new KeyEventArgs(k));
-		Application.DoEvents();
-	}
-
-	static Queue<object> steps = new Queue<object>();
-	static int idle;
-
-	// The next modal dialogs get these steps, one per timer tick: text is typed, keys are pressed.
-	static void Answer(params object[] input)
-	{
-		foreach (object step in input) steps.Enqueue(step);
-	}
-
-	// A dialog nobody answers is closed with Esc after a second, so a test fails instead of hanging.
-	static void AnswerDialog(object sender, EventArgs e)
-	{
-		Form dialog = null;
-		foreach (Form f in Application.OpenForms)
-			if (f.Modal && f.Visible) dialog = f;
-		if (dialog == null) return;
-		if (steps.Count == 0)
-		{
-			if (++idle > 20) Raise(dialog, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-			return;
-		}
-		idle = 0;
-		object step = steps.Dequeue();
-		if (step is string)
-			foreach (char c in (string)step) Raise(dialog, "OnKeyPress", new KeyPressEventArgs(c));
-		else
-			Raise(dialog, "OnKeyDown", new KeyEventArgs((Keys)step));
-	}
-
-	static void Raise(Form f, string method, EventArgs e)
-	{
-		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { e });
 	}
 }

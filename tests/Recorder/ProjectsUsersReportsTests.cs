@@ -5,13 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using MenuVALMETRA;
 using SELVETIX;
 using SELVETIX.Variables;
 using Xunit;
+using static DialogKeys;
 
 [Collection("Recorder")]
 public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests.Recorder>
@@ -252,49 +252,5 @@ public class ProjectsUsersReportsTests : IClassFixture<ProjectsUsersReportsTests
 		for (int i = 0; i < 20 && Focused() != form.NewMenu.menu.BaseNode; i++) Press(Keys.Left);
 	}
 
-	static SubMenuPanel Focused()
-	{
-		SubMenuPanel p = form.NewMenu.menu.BaseNode;
-		while (!p.Focused && p.SelectedItem != null && p.SelectedItem.NextPanel != null) p = p.SelectedItem.NextPanel;
-		return p;
-	}
-
-	static void Press(Keys k)
-	{
-		form.KeyPressed(new KeyEventArgs(k));
-		Application.DoEvents();
-	}
-
 	static System.Windows.Forms.Timer timer;
-	static Queue<object> steps = new Queue<object>();
-	static int idle;
-
-	static void Answer(params object[] input)
-	{
-		foreach (object step in input) steps.Enqueue(step);
-	}
-
-	static void AnswerDialog(object sender, EventArgs e)
-	{
-		Form dialog = null;
-		foreach (Form f in Application.OpenForms)
-			if (f.Modal && f.Visible) dialog = f;
-		if (dialog == null) return;
-		if (steps.Count == 0)
-		{
-			if (++idle > 20) Raise(dialog, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-			return;
-		}
-		idle = 0;
-		object step = steps.Dequeue();
-		if (step is string)
-			foreach (char c in (string)step) Raise(dialog, "OnKeyPress", new KeyPressEventArgs(c));
-		else
-			Raise(dialog, "OnKeyDown", new KeyEventArgs((Keys)step));
-	}
-
-	static void Raise(Form f, string method, EventArgs e)
-	{
-		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { e });
-	}
 }
