@@ -162,7 +162,7 @@ namespace Menu
 				}
 			}
 			ChanList.SelectedIndex = -1;
-			this.Focus();
+			DevList.Focus();
 		}
 
 		private void AccessMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
@@ -273,6 +273,8 @@ namespace Menu
 			{
 				SELVETIX.MainForm.MForm.BitmapSave(true);
 			}
+			// Выбор в списках ведёт форма; список с фокусом клавишу не повторяет.
+			e.Handled = true;
 		}
 		#endregion
 

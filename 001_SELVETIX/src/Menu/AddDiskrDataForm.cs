@@ -216,7 +216,7 @@ namespace Menu
                 }
             }
             ChanList.SelectedIndex = -1;
-            this.Focus();
+            DevList.Focus();
         }
         /// <summary>
         /// <b>Событие</b>: обрабатываем клавишу нажатую на форме
@@ -426,6 +426,8 @@ namespace Menu
             {
                 MainForm.MForm.BitmapSave(true);
             }
+            // Выбор в списках ведёт форма; список с фокусом клавишу не повторяет.
+            e.Handled = true;
         }
         #endregion
         /// <summary>

@@ -755,6 +755,7 @@ namespace Menu
                                     CurrPunkt = 1;
                                     this.MenuKeyUpDown(CurrPunkt, Color.MediumBlue, Color.White, Color.Yellow);
                                     this.Visible = false;
+                                    MainForm.MForm.OnValmetraMenuKeyPressed = null;
                                     MainForm.MForm.AccessC.CurrentUserID = -1;
                                     MainForm.MForm.MenuMode = false;
                                     break;

@@ -143,6 +143,7 @@ namespace Menu
 			InfoTextLbl.Text = Name ;
 			StatusLbl.Text = Text ;
 			base.Show() ;
+			Application.DoEvents() ; // окно рисуется, только когда его показ обработан
 		}
 
 		/// <summary>
@@ -194,6 +195,7 @@ namespace Menu
 			InfoTextLbl.Text = Name ;
 			StatusLbl.Text = Text ;
 			base.Show() ;
+			Application.DoEvents() ; // окно рисуется, только когда его показ обработан
 		}
 		
 		/// <summary>

@@ -48,6 +48,7 @@ namespace Menu
 			//
 			InitializeComponent();
 			DataSelForm = new SELVETIX.ArhivDataSelect() ;
+			DataSelForm.VisibleChanged += new System.EventHandler(MainForm.MForm.DialogHidden);
 		}
 		
 		/// <summary>

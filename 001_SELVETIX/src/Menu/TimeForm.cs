@@ -243,6 +243,7 @@ namespace Menu
 			this.Controls.Add(this.TimeLabel);
 			this.Controls.Add(this.DateLabel);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+			this.ActiveControl = this.Day;
 			this.KeyPreview = true;
 			this.Location = new System.Drawing.Point(40, 40);
 			this.MaximizeBox = false;

@@ -135,6 +135,7 @@ namespace Menu
             this.Controls.Add(HourLabel);
             this.Controls.Add(Hour);
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            ActiveControl = Hour;
             KeyPreview = true;
             this.Location = new System.Drawing.Point(40, 40);
             MaximizeBox = false;

@@ -47,6 +47,8 @@ namespace RMTMenu
             item = MainPanel.AddItem("Дата и время"); item.Type = ItemTypeEnum.Exec; item.ExecuteItem = ExecuteDateTimePar;
             // 6 - копирование отчётов
             item = MainPanel.AddItem("Копирование отчётов"); item.Type = ItemTypeEnum.Exec; item.ExecuteItem = ExecuteCopyReports;
+            foreach (System.Windows.Forms.Form f in new System.Windows.Forms.Form[] { Message, Keyboard, AddDiskrForm, AddDataForm, TimeSelForm, DateTimeSelForm, MSF, FindForm })
+                f.VisibleChanged += form.DialogHidden;
         }
 
         #region Общие части панелей

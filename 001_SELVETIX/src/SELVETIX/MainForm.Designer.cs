@@ -113,6 +113,7 @@ namespace SELVETIX
 			PeriferalTestTree.Font = new Font("Tahoma", 11F, FontStyle.Regular);
 			PeriferalTestTree.Visible = false;
 			PeriferalTestTree.TabStop = false;
+			PeriferalTestTree.HideSelection = false; // клавиши идут через окно, фокуса у дерева нет
 			Controls.Add(PeriferalTestTree);
 
 			UITimer = new Timer();

@@ -109,6 +109,8 @@ namespace SELVETIX
 			ControlPnl.Visible = false;
 			MenuMode = true;
 			ModeNameLbl.Text = "Главное меню";
+			// Главная панель рисуется заново, с правами того, кто вошёл сейчас.
+			NewMenu.menu.BaseNode.Visible = false;
 			NewMenu.menu.Show();
 		}
 

@@ -106,7 +106,10 @@ namespace SELVETIX
 				f.KeyUp += new KeyEventHandler(ScreenForm_KeyUp);
 			}
 			foreach (Form f in new Form[] { UniSelForm, Message, Keyboard, InfoBox })
+			{
 				f.StartPosition = FormStartPosition.Manual;
+				f.VisibleChanged += new EventHandler(DialogHidden);
+			}
 
 			string prj = Constants_Enums.DefaultPrjName;
 			string last = Constants_Enums.ProjectsStorage + "\\LastProjName.rmt";
@@ -161,6 +164,20 @@ namespace SELVETIX
 			Device.ShowScreen();
 			TimerEnableFlag = true;
 			UITimer.Enabled = true;
+		}
+
+		/// <summary>
+		/// Закрытый или скрытый диалог отдаёт фокус окну под ним: верхнему открытому диалогу,
+		/// иначе последнему показанному окну или главному окну. Без оконного менеджера X сам
+		/// фокус не возвращает, и клавиши уходили бы скрытому окну.
+		/// </summary>
+		public void DialogHidden(object sender, EventArgs e)
+		{
+			if (((Form)sender).Visible) return;
+			Form next = this;
+			foreach (Form f in Application.OpenForms)
+				if (f != sender && f.Visible && (f.Modal || !next.Modal)) next = f;
+			next.Focus();
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)

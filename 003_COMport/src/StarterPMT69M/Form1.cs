@@ -17,6 +17,17 @@ namespace StarterPMT69M
 		public Form1()
 		{
 			InitializeComponent();
+			this.lblCounter.TextChanged += delegate { Refresh(); };
+		}
+
+		/// <summary>
+		/// Стартер ждёт без цикла сообщений: показ окна и каждое новое число секунд рисуются
+		/// сразу, как на приборе (под Mono окно рисуется, только когда его показ обработан).
+		/// </summary>
+		public override void Refresh()
+		{
+			Application.DoEvents();
+			base.Refresh();
 		}
 
 		private void InitializeComponent()
