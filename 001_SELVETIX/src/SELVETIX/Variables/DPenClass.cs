@@ -836,7 +836,7 @@ namespace SELVETIX.Variables
                         {
                             for (i = 0; i < cnt; i++)
                             {
-                                ir = main[i].LastIndexOf(@"\");
+                                ir = main[i].LastIndexOf(Path.DirectorySeparatorChar);
                                 if (main[i].Length > ir + 1)
                                     main[i] = main[i].Substring(ir + 1);
                             }
