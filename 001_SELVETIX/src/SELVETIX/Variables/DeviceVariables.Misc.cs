@@ -2423,7 +2423,7 @@ answer:
 												for (int i=0;i<50;i++) {
 													if (ans2[tcount]>0) {
 														s+=COM.ByteToChar(ans2[tcount]);
-														(((Periferals[R0-1] as PeriferalsClass).Channal[ChanPointer-1]) as PeriferalsClass.Channal_class).Calc=s;
+														(((Periferals[R0-1] as PeriferalsClass).Channal[ChanPointer-1]) as PeriferalsClass.Channal_class).Set_Calc(s);
 													}
 													tcount+=1;
 													if (tcount>=cnt) {
@@ -2878,7 +2878,7 @@ answer:
 											for (int i=0;i<50;i++) {
 												if (ans2[tcount]>0) {
 													s+=COM.ByteToChar(ans2[tcount]);
-													((Event[R0-1]) as EventClass).Calc=s;
+													((Event[R0-1]) as EventClass).Set_Calc(s);
 												}
 												tcount+=1;
 												if (tcount>=cnt) {
