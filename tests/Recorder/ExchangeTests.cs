@@ -100,6 +100,31 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal(1, mask);
 	}
 
+	// An event over two pens feeds a relay; after the project is saved and loaded back, as at a
+	// restart, the event still has its data and the relay follows it.
+	[Fact]
+	public void EventOverTwoPensDrivesRelayAfterRestart()
+	{
+		Start(Peer("io_module.py", "1", "37", "1.5", "2.5", "--", "2", "38"), Peer(null));
+		Module(1, 37, "0", "0");
+		PeriferalsClass din = Module(2, 38, "1", "2");
+		din.RelayCount = 8; // as the module reports, so the load finds it
+		PeriferalsClass.Channal_class relay = (PeriferalsClass.Channal_class)din.Channal[1];
+		for (int i = 0; i < 2; i++) { PenClass pen = Dev.AddPen(""); pen.AddData(0, i); pen.Set_Calc("D1"); }
+		EventClass ev = Dev.AddEvent("");
+		ev.AddData(0, 0);
+		ev.AddData(1, 0);
+		ev.Set_Calc("D1<D2");
+		relay.AddData(2 + Dev.Event.IndexOf(ev), 0);
+		relay.Set_Calc("D1");
+		Load();
+		relay = (PeriferalsClass.Channal_class)((PeriferalsClass)Dev.Periferals[1]).Channal[1];
+		Threads.StartThreads();
+		Until(() => relay.Value == 1);
+		string errors = Path.Combine(peers[0].Dir, "Logs", "Errors.log");
+		Assert.False(File.Exists(errors) && File.ReadAllText(errors).Contains(ev.Name + "->"));
+	}
+
 	[Fact]
 	public void ModuleGoesOffLineAndBackOnLine()
 	{
@@ -209,6 +234,27 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal(5, Dev.DevAddress);
 		Assert.Equal(new byte[] { 5, 0x10, 0, 0x0B, 0, 1 }, Ask(master, setAddr));
 		Assert.Equal(17, Dev.DevAddress);
+	}
+
+	// After the login, the events are chosen (register 0 = 3) and an event's formula (its register 0x0D) is written.
+	[Fact]
+	public void ModbusMasterWritesEventFormula()
+	{
+		Peers ext = Peer(null);
+		Start(Peer(null), ext);
+		Dev.Set_OutCOM_Protocol((byte)ProtocolType.MODBUS);
+		Dev.Set_DevAddr("5");
+		Load();
+		EventClass ev = Dev.AddEvent("");
+		COM_port master = new COM_port();
+		Assert.True(master.Open(ext.B, 9600, 0));
+		byte[] login = new byte[29];
+		login[0] = 5; login[1] = 0x10; login[3] = 0xE0; login[5] = 11; login[6] = 22; login[9] = (byte)'0';
+		Assert.Equal(new byte[] { 5, 0x10, 0, 0xE0, 0, 11 }, Ask(master, login));
+		Assert.Equal(new byte[] { 5, 0x10, 0, 0, 0, 1 }, Ask(master, 5, 0x10, 0, 0, 0, 1, 2, 0, 3));
+		Assert.Equal(new byte[] { 5, 0x10, (byte)Dev.Event.Count, 0x0D, 0, 1 }, Ask(master, 5, 0x10, (byte)Dev.Event.Count, 0x0D, 0, 1, 2, 0, (byte)'1'));
+		ev.RefreshEvent();
+		Assert.True(ev.Event);
 	}
 
 	[Fact]
