@@ -744,7 +744,7 @@ namespace SELVETIX.Variables
 					{
 						a = sr.ReadLine();
 						bval = Pi.StrToByte(a, out Ferr);
-						if (Ferr == 0) Pi.Set_SrrG(bval);
+						if (Ferr == 0) Pi.Set_SrrG((byte)(bval - 1));
 						a = sr.ReadLine();
 						bval = Pi.StrToByte(a, out Ferr);
 						if (Ferr == 0) Pi.Set_SrSt(bval);
@@ -772,6 +772,7 @@ namespace SELVETIX.Variables
 						Pi.Set_rGtL(sr.ReadLine());
 						Pi.Set_rGPd(sr.ReadLine());
 						// Regulators are always loaded stopped, whatever the file holds.
+						sr.ReadLine();
 						Pi.Set_rGSS(0);
 					}
 				}
@@ -878,22 +879,22 @@ namespace SELVETIX.Variables
 					swpid = new StreamWriter(File.Create(prpath + "\\PIDs.rmt"));
 					foreach (PIDreg_class Pi in PIDs)
 					{
-						swgr.WriteLine(Pi.SrrG.ToString());
-						swgr.WriteLine(Pi.SrSt.ToString());
-						swgr.WriteLine(Pi.rGSt.ToString());
-						swgr.WriteLine(Pi.rGi.ToString());
-						swgr.WriteLine(Pi.rGd.ToString());
-						swgr.WriteLine(Pi.rGHC.ToString());
-						swgr.WriteLine(Pi.rGtP.ToString());
-						swgr.WriteLine(Pi.rGPr.ToString());
-						swgr.WriteLine(Pi.rGPE.ToString());
-						swgr.WriteLine(Pi.rGti.ToString());
-						swgr.WriteLine(Pi.rGtd.ToString());
-						swgr.WriteLine(Pi.rHYS.ToString());
-						swgr.WriteLine(Pi.rPOH.ToString());
-						swgr.WriteLine(Pi.rGtL.ToString());
-						swgr.WriteLine(Pi.rGPd.ToString());
-						swgr.WriteLine(Pi.rGSS.ToString());
+						swpid.WriteLine(Pi.SrrG.ToString());
+						swpid.WriteLine(Pi.SrSt.ToString());
+						swpid.WriteLine(Pi.rGSt.ToString());
+						swpid.WriteLine(Pi.rGi.ToString());
+						swpid.WriteLine(Pi.rGd.ToString());
+						swpid.WriteLine(Pi.rGHC.ToString());
+						swpid.WriteLine(Pi.rGtP.ToString());
+						swpid.WriteLine(Pi.rGPr.ToString());
+						swpid.WriteLine(Pi.rGPE.ToString());
+						swpid.WriteLine(Pi.rGti.ToString());
+						swpid.WriteLine(Pi.rGtd.ToString());
+						swpid.WriteLine(Pi.rHYS.ToString());
+						swpid.WriteLine(Pi.rPOH.ToString());
+						swpid.WriteLine(Pi.rGtL.ToString());
+						swpid.WriteLine(Pi.rGPd.ToString());
+						swpid.WriteLine(Pi.rGSS.ToString());
 					}
 				}
 				// Channel files are saved only on request, so a quick save touches the device file
