@@ -36,7 +36,7 @@ public class MenuJobsTests : IDisposable
 		Constants_Enums.StorageDir = dir;
 		Constants_Enums.ProjectsStorage = dir + "\\Projects";
 		Constants_Enums.PrjDir = dir + "\\Projects\\";
-		bus.Start("io_module.py", "2", "37", "12.5", "48");
+		bus.Start("io_module.py", "2", "37", "12.5", "48", "--", "3", "79");
 		Constants_Enums.COMin = bus.A;
 		Start();
 	}
@@ -198,6 +198,28 @@ public class MenuJobsTests : IDisposable
 		Assert.Equal("1", relay.Get_Calc());
 		Assert.Equal(Constants_Enums.MajorType[1], relay.Get_sMajor());
 		Assert.Equal("50", ((PeriferalsClass.Channal_class)per.Channal[3]).Get_SdPH());
+	}
+
+	// A PID module (type 79, at address 3 of the bus) added to the project: the settings of its second
+	// regulator are kept.
+	[Fact]
+	public void PidSettingsAreKept()
+	{
+		PeriferalsClass per = Device.AddPeriferal("ПИД");
+		per.Address = 3;
+		per.Type = 79;
+		OnUi(() =>
+		{
+			Go("Настройка прибора", "ПИД-регуляторы", per.Name, "ПИД 2", "Источник данных: ", Constants_Enums.ChanPIDSrc[2]);
+			Answer(Clear); Answer("42", Keys.F9);
+			Go("Уставка: ", "Направление работы: ", Constants_Enums.ChanPIDrGHC[1]);
+			Leave();
+		});
+		Restart();
+		PeriferalsClass.PIDreg_class pid = (PeriferalsClass.PIDreg_class)((PeriferalsClass)Device.Periferals[1]).PIDs[1];
+		Assert.Equal(Constants_Enums.ChanPIDSrc[2], pid.Get_SSrrG());
+		Assert.Equal(42, pid.rGSt);
+		Assert.Equal(1, pid.rGHC);
 	}
 
 	[Fact]
