@@ -181,7 +181,7 @@ namespace SELVETIX
 			public Color Color;
 			public LogItem(string Text, Color Color)
 			{
-				this.Text = DateTime.Now.ToString("dd.MM.yyyy HH:mm:ss") + "  " + Text;
+				this.Text = global::Menu.Time.GetDateTime().ToString("dd.MM.yyyy HH:mm:ss") + "  " + Text;
 				this.Color = Color;
 			}
 			public override string ToString()
