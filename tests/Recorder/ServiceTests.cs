@@ -201,6 +201,9 @@ public class ServiceTests : IClassFixture<RecorderUi>
 				r.Open("Дата и время");
 				Assert.Equal(year + 1, Menu.Time.GetDateTime().Year);
 				Assert.Equal(year + 1, form.Device.Now_Time.Year);
+				Constants_Enums.SetEVENTEvent(this, new EVENTEventArgs("Событие после смены даты", 0));   // the journals stamp the new date
+				Assert.StartsWith(form.Device.Now_Time.ToString("dd.MM.yyyy"), form.EventLog.Items[0].ToString());
+				Assert.StartsWith(form.Device.Now_Time.ToString("dd.MM.yyyy"), File.ReadAllLines(r.Dir + "/Logs/Events.log").Last());
 			});
 			Thread.Sleep(1200);
 			Assert.Contains(form.StatusBar.Controls.Cast<Control>(), c => c.Text.StartsWith(form.Device.Now_Time.ToString("dd.MM.yyyy")));
