@@ -264,6 +264,7 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         Assert.Equal(0, Count(Grab(form.TablePerfF), Color.OrangeRed, true).Sum());
     }
 
+    // The screen's picture, kept in the project, is drawn behind the elements once the screen is loaded.
     [Fact]
     public void MnemoComponentsShowTheValuesAndMoveInEditMode()
     {
@@ -271,11 +272,21 @@ public class ScreenTests : IClassFixture<ScreenTests.Recorder>
         ScreenClass s = Show(scr =>
         {
             scr.Type = 2;
+            Assert.True(scr.SaveSettings(false));
+            using (Bitmap pic = new Bitmap(40, 40))
+            using (FileStream f = File.Create(Constants_Enums.PrjDir + dev.PrjName + "\\Screens\\" + scr.Index + "\\" + scr.Mnemo.ImageFileName))
+            {
+                using (Graphics g = Graphics.FromImage(pic)) g.Clear(Color.Navy);
+                pic.Save(f, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            Assert.True(scr.LoadSettings());
             scr.Mnemo.ElementsArray.Clear();
             digital = Element(scr, Visual.ComponentType.DigitalField, 0, new Rectangle(20, 20, 150, 50));
             bar = Element(scr, Visual.ComponentType.GistogrammField, 1, new Rectangle(200, 20, 60, 200));
             gauge = Element(scr, Visual.ComponentType.GaugeField, 2, new Rectangle(300, 20, 200, 160));
         });
+        Bitmap screen = Grab(form.MnemoF);
+        Assert.True(Count(screen, Color.Navy, true).Sum() > screen.Width * screen.Height / 2);
         Assert.True(Count(Grab(digital.Component), Color.Black, true).Sum() > 100);
         int full = Count(Grab(bar.Component), Color.Lime, true).Count(n => n > 0);
         Pen(1).cValue = 25;

@@ -2243,6 +2243,7 @@ namespace SELVETIX.Variables
                 Constants_Enums.ImgMnemoDir + "\\" + Mnemo.ImageFileName;
                 if(File.Exists(source))
                 {
+                    Directory.CreateDirectory(Constants_Enums.StorageDir + "\\" + Constants_Enums.ImgMnemoDir);
                     File.Copy(source, FName, true);
                 }
             }
