@@ -52,7 +52,7 @@ static class DialogKeys
 			Raise(dialog, "OnKeyDown", new KeyEventArgs((Keys)step));
 	}
 
-	static void Raise(Form f, string method, EventArgs e)
+	internal static void Raise(Form f, string method, EventArgs e)
 	{
 		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { e });
 	}

@@ -171,6 +171,43 @@ public class MenuJobsTests : IDisposable
 	}
 
 	// The relay and analog-output lists hold those channels of the modules (added to the project first).
+	// The mnemo editor: a value field and a lamp added over the two pens, the field moved, the lamp
+	// deleted, Esc saves.
+	[Fact]
+	public void MnemoElementsAddedMovedAndDeletedWithTheKeysAreKept()
+	{
+		OnUi(() =>
+		{
+			Go("Настройка прибора", "Экраны", ((ScreenClass)Device.Screen[0]).Name);
+			Go("Тип экрана: ", "Мнемосхема");
+			Go("Мнемосхема");
+			Press(Keys.Insert); Pick("Цифровое поле"); Pick(((PenClass)Device.Pen[0]).Name);
+			Press(Keys.Insert); Pick("Лампа"); Pick(((PenClass)Device.Pen[1]).Name);
+			Press(Keys.Return);                                             // the field
+			for (int i = 0; i < 5; i++) { Press(Keys.Right); Press(Keys.Down); }
+			Press(Keys.Return);
+			Press(Keys.Delete);                                             // the lamp
+			Press(Keys.Escape);
+			Leave();
+		});
+		Restart();
+		ScreenClass.MnemoClass.PlotElementClass el = (ScreenClass.MnemoClass.PlotElementClass)((ScreenClass)Device.Screen[0]).Mnemo.ElementsArray.Cast<object>().Single();
+		Assert.Equal(Registrator_RMT59_V2.Visual_components.ComponentType.DigitalField, el.Component.Type);
+		Assert.Equal(new System.Drawing.Point(30, 30), el.Component.Location);
+		Assert.Same(Device.Pen[0], el.AssociatedPen);
+	}
+
+	// The shared list picker (not modal) takes the keys from its first paint.
+	static void Pick(string name)
+	{
+		Menu.UniSelMenuForm sel = form.UniSelForm;
+		for (int i = 0; i < 50 && !sel.Visible; i++) { Application.DoEvents(); Thread.Sleep(20); }
+		sel.Refresh();
+		for (int i = 0; i < 60 && ((NamesClass)sel.pList[sel.CurrPunkt - 1]).Name != name; i++) Raise(sel, "OnKeyDown", new KeyEventArgs(Keys.Down));
+		Raise(sel, "OnKeyDown", new KeyEventArgs(Keys.Return));
+		Application.DoEvents();
+	}
+
 	[Fact]
 	public void RelayAndAnalogOutputSettingsAreKept()
 	{

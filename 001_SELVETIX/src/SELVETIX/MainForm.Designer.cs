@@ -101,7 +101,7 @@ namespace SELVETIX
 			NextUstBtn = NewLabel(TestUstPnl, "▼ Уставка", 100, 0, 98, 50, Color.DarkOrange, Color.Black, 9F);
 			PrevUstBtn.Visible = NextUstBtn.Visible = false;
 
-			MnemoToolPanel = NewLabel(this, "Стрелки - сдвиг элемента, Ввод - следующий элемент, Esc - сохранить и выйти", 0, H - 50, W, 50, Color.LightYellow, Color.Black, 10F);
+			MnemoToolPanel = NewLabel(this, "Стрелки - сдвиг элемента, Ввод - следующий элемент, Ins - добавить элемент, Del - удалить элемент, Esc - сохранить и выйти", 0, H - 50, W, 50, Color.LightYellow, Color.Black, 10F);
 			MnemoToolPanel.Visible = false;
 			ErrorLog = NewLog(true);
 			EventLog = NewLog(true);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -9,7 +10,8 @@ namespace SELVETIX
 	/// <summary>
 	/// Экран мнемосхемы: картинка фона (StorageDir\ImgMnemoDir\Mnemo.ImageFileName) и элементы
 	/// мнемосхемы экрана с живыми значениями их перьев. В режиме правки (из меню) клавиши
-	/// выбирают и сдвигают элементы, Esc сохраняет мнемосхему и возвращает клавиши меню.
+	/// выбирают, сдвигают, добавляют и удаляют элементы, Esc сохраняет мнемосхему и возвращает
+	/// клавиши меню.
 	/// </summary>
 	public class MnemoScreenForm : Form
 	{
@@ -21,6 +23,8 @@ namespace SELVETIX
 		bool EditMode;
 		Timer RefreshTimer = new Timer();
 		const int MoveStep = 4;
+		ArrayList TypeList = new ArrayList();
+		ScreenClass.MnemoClass.PlotElementClass NewElement;
 
 		public MnemoScreenForm()
 		{
@@ -33,6 +37,12 @@ namespace SELVETIX
 			Text = "MnemoScreenForm";
 			RefreshTimer.Interval = 500;
 			RefreshTimer.Tick += new EventHandler(RefreshValues);
+			foreach (string s in Constants_Enums.MnemoElementType)
+			{
+				NamesClass n = new NamesClass();
+				n.Name = s;
+				TypeList.Add(n);
+			}
 		}
 
 		public void Show(ScreenClass Screen, bool Edit, int X, int Y, int Width, int Height)
@@ -117,10 +127,33 @@ namespace SELVETIX
 					int y = el.Component.Top + (e.KeyCode == Keys.Up ? -MoveStep : e.KeyCode == Keys.Down ? MoveStep : 0);
 					el.SetNewLocation(Math.Max(0, Math.Min(x, ClientSize.Width - el.Component.Width)), Math.Max(0, Math.Min(y, ClientSize.Height - el.Component.Height)));
 					break;
+				case Keys.Insert:
+					// Новый элемент: тип, затем перо из общего списка выбора.
+					MainForm.MForm.UniSelForm.ShowDialog(this, TypeList, 0, "Тип элемента", null, null, null, SetNewType);
+					break;
+				case Keys.Delete:
+					if (el == null) break;
+					Controls.Remove(el.Component);
+					mnemo.DeleteSelectedElement();
+					Refresh();
+					break;
 				case Keys.Snapshot:
 					MainForm.MForm.BitmapSave(true);
 					break;
 			}
+		}
+
+		void SetNewType(byte val)
+		{
+			NewElement = Screen.Mnemo.AddElement((Registrator_RMT59_V2.Visual_components.ComponentType)val);
+			Controls.Add(NewElement.Component);
+			// Список прячется после Set_Val, поэтому перья он покажет, когда спрячется.
+			BeginInvoke(new MethodInvoker(delegate { MainForm.MForm.UniSelForm.ShowDialog(this, Screen.ParentDevice.Pen, 0, "Выбор пера", null, null, null, SetNewPen); }));
+		}
+
+		void SetNewPen(byte val)
+		{
+			NewElement.AssociatedPen = (PenClass)Screen.ParentDevice.Pen[val];
 		}
 	}
 }

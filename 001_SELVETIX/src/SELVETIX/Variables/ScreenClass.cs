@@ -1464,7 +1464,7 @@ namespace SELVETIX.Variables
                 // leaves it at -1.
                 if(SelectedElementIndex >= ElementsArray.Count)
                     SelectedElementIndex = ElementsArray.Count - 1;
-                SelectedElement.Component.Selected = true;
+                if(SelectedElement != null) SelectedElement.Component.Selected = true;
             }
             public PlotElementClass AddElement(Visual_components.ComponentType Type)
             {
