@@ -1464,7 +1464,7 @@ namespace SELVETIX.Variables
                 // leaves it at -1.
                 if(SelectedElementIndex >= ElementsArray.Count)
                     SelectedElementIndex = ElementsArray.Count - 1;
-                SelectedElement.Component.Selected = true;
+                if(SelectedElement != null) SelectedElement.Component.Selected = true;
             }
             public PlotElementClass AddElement(Visual_components.ComponentType Type)
             {
@@ -2243,6 +2243,7 @@ namespace SELVETIX.Variables
                 Constants_Enums.ImgMnemoDir + "\\" + Mnemo.ImageFileName;
                 if(File.Exists(source))
                 {
+                    Directory.CreateDirectory(Constants_Enums.StorageDir + "\\" + Constants_Enums.ImgMnemoDir);
                     File.Copy(source, FName, true);
                 }
             }
