@@ -170,9 +170,8 @@ public class MenuJobsTests : IDisposable
 		Assert.Equal(2, ((ScreenClass)Device.Screen[0]).Get_Type());
 	}
 
-	// The relay and analog-output lists hold those channels of the modules (added to the project first).
-	// The mnemo editor: a value field and a lamp added over the two pens, the field moved, the lamp
-	// deleted, Esc saves.
+	// The mnemo editor: a value field over a pen and a lamp over an event added, the field moved, the
+	// lamp deleted, Esc saves.
 	[Fact]
 	public void MnemoElementsAddedMovedAndDeletedWithTheKeysAreKept()
 	{
@@ -182,7 +181,7 @@ public class MenuJobsTests : IDisposable
 			Go("Тип экрана: ", "Мнемосхема");
 			Go("Мнемосхема");
 			Press(Keys.Insert); Pick("Цифровое поле"); Pick(((PenClass)Device.Pen[0]).Name);
-			Press(Keys.Insert); Pick("Лампа"); Pick(((PenClass)Device.Pen[1]).Name);
+			Press(Keys.Insert); Pick("Лампа"); Pick(((EventClass)Device.Event[0]).Name);
 			Press(Keys.Return);                                             // the field
 			for (int i = 0; i < 5; i++) { Press(Keys.Right); Press(Keys.Down); }
 			Press(Keys.Return);
@@ -208,6 +207,7 @@ public class MenuJobsTests : IDisposable
 		Application.DoEvents();
 	}
 
+	// The relay and analog-output lists hold those channels of the modules (added to the project first).
 	[Fact]
 	public void RelayAndAnalogOutputSettingsAreKept()
 	{

@@ -85,7 +85,7 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
     }
 
     [Fact]
-    public void WrongPasswordIsRefusedAndTheRightOneUnlocksSetup()
+    public void WrongPasswordIsRefusedAndTheRightOneUnlocksSetupUntilTheMenuIsLeft()
     {
         OnUi(() =>
         {
@@ -103,6 +103,11 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
             Press(Keys.Return);
             Assert.Equal(0, form.AccessC.CurrentUserID);
             Assert.True(form.NewMenu.menu.BaseNode.GetItem(2).Active);
+
+            Press(Keys.Escape);                                           // leaving logs the user out
+            for (int i = 0; i < 100 && !form.MenuMode; i++) { Press(Keys.Return); Thread.Sleep(50); }
+            Assert.Equal(-1, form.AccessC.CurrentUserID);
+            Assert.False(form.NewMenu.menu.BaseNode.GetItem(2).Active);   // locked again at the next entry
         });
     }
 

@@ -147,13 +147,21 @@ namespace SELVETIX
 		{
 			NewElement = Screen.Mnemo.AddElement((Registrator_RMT59_V2.Visual_components.ComponentType)val);
 			Controls.Add(NewElement.Component);
-			// Список прячется после Set_Val, поэтому перья он покажет, когда спрячется.
-			BeginInvoke(new MethodInvoker(delegate { MainForm.MForm.UniSelForm.ShowDialog(this, Screen.ParentDevice.Pen, 0, "Выбор пера", null, null, null, SetNewPen); }));
+			// Список прячется после Set_Val, поэтому перья он покажет, когда спрячется. Лампа
+			// показывает событие, остальные элементы - перо.
+			bool lamp = NewElement.Component.Type == Registrator_RMT59_V2.Visual_components.ComponentType.DiskrField;
+			BeginInvoke(new MethodInvoker(delegate { MainForm.MForm.UniSelForm.ShowDialog(this, lamp ? Screen.ParentDevice.Event : Screen.ParentDevice.Pen, 0, lamp ? "Выбор события" : "Выбор пера", null, null, null, SetNewPen); }));
 		}
 
 		void SetNewPen(byte val)
 		{
-			NewElement.AssociatedPen = (PenClass)Screen.ParentDevice.Pen[val];
+			if (NewElement.Component.Type != Registrator_RMT59_V2.Visual_components.ComponentType.DiskrField)
+				NewElement.AssociatedPen = (PenClass)Screen.ParentDevice.Pen[val];
+			else
+			{
+				NewElement.AssociatedDPen = (EventClass)Screen.ParentDevice.Event[val];
+				NewElement.UpdateValue();
+			}
 		}
 	}
 }
