@@ -13,7 +13,7 @@ public class ProjectTests
     {
         string prj = "ProjectTest" + Guid.NewGuid().ToString("N"), last = Constants_Enums.ProjectsStorage + "\\LastProjName.rmt";
         Directory.CreateDirectory(Constants_Enums.ProjectsStorage);
-        string[] starter = File.Exists(last) ? File.ReadAllLines(last) : new[] { "x", "46", "[46]PMT59" };
+        string[] saved = File.Exists(last) ? File.ReadAllLines(last) : null, starter = { "x", "46", "[46]PMT59" };
         File.WriteAllLines(last, starter);
         try
         {
@@ -36,7 +36,7 @@ public class ProjectTests
         }
         finally
         {
-            File.WriteAllLines(last, starter);
+            if (saved != null) File.WriteAllLines(last, saved); else File.Delete(last);
             if (Directory.Exists(Constants_Enums.PrjDir + prj)) Directory.Delete(Constants_Enums.PrjDir + prj, true);
         }
     }
