@@ -24,9 +24,6 @@ public class RecorderUi : IDisposable
 	public string Usb { get { return Dir + "/usb"; } }
 	readonly string[] paths = { Constants_Enums.StorageDir, Constants_Enums.ProjectsStorage, Constants_Enums.PrjDir, Constants_Enums.ReportsStorage,
 		Constants_Enums.USBStorageDir, Constants_Enums.UpdateDir, Constants_Enums.UpdateFile };
-	readonly Queue<object> steps = new Queue<object>();
-	public readonly List<string> Seen = new List<string>();
-	int idle;
 
 	// A project of its own in a folder of the test, as StartTests does; the USB stick is a folder too.
 	public RecorderUi()
@@ -50,7 +47,7 @@ public class RecorderUi : IDisposable
 			Form.Show();
 			System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
 			timer.Interval = 50;
-			timer.Tick += AnswerDialog;
+			timer.Tick += DialogKeys.AnswerDialog;
 			timer.Start();
 			ready.Set();
 			Application.Run(Form);
@@ -95,8 +92,8 @@ public class RecorderUi : IDisposable
 			while (Focused() != Form.NewMenu.menu.BaseNode) Press(Keys.Left);
 			Form.AccessC.CurrentUserID = 0;
 			Form.NewMenu.menu.ReDraw();
-			steps.Clear();
-			Seen.Clear();
+			DialogKeys.steps.Clear();
+			DialogKeys.Seen.Clear();
 			test();
 		});
 	}
@@ -130,48 +127,6 @@ public class RecorderUi : IDisposable
 			Application.DoEvents();
 		}
 	}
-
-	// The next modal dialogs get these steps, one per timer tick: text is typed, keys are pressed.
-	public void Answer(params object[] input)
-	{
-		foreach (object step in input) steps.Enqueue(step);
-	}
-
-	// A dialog nobody answers is closed with Esc after a second, so a test fails instead of hanging.
-	void AnswerDialog(object sender, EventArgs e)
-	{
-		Form dialog = null;
-		foreach (Form f in Application.OpenForms)
-			if (f.Modal && f.Visible) dialog = f;
-		if (dialog == null) return;
-		string text = String.Join(" ", Texts(dialog).ToArray());
-		if (Seen.Count == 0 || Seen[Seen.Count - 1] != text) Seen.Add(text);
-		if (steps.Count == 0)
-		{
-			if (++idle > 20) Raise(dialog, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-			return;
-		}
-		idle = 0;
-		object step = steps.Dequeue();
-		if (step is string)
-			foreach (char c in (string)step) Raise(dialog, "OnKeyPress", new KeyPressEventArgs(c));
-		else
-			Raise(dialog, "OnKeyDown", new KeyEventArgs((Keys)step));
-	}
-
-	static IEnumerable<string> Texts(Control c)
-	{
-		foreach (Control child in c.Controls)
-		{
-			if (child.Visible && child.Text.Length > 0) yield return child.Text;
-			foreach (string s in Texts(child)) yield return s;
-		}
-	}
-
-	static void Raise(Form f, string method, EventArgs e)
-	{
-		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { e });
-	}
 }
 
 [Collection("Recorder")]
@@ -197,7 +152,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 		{
 			r.OnUi(() =>
 			{
-				r.Answer(Keys.Right, Keys.Right, Keys.Up, Keys.Return);   // day, month, year + 1
+				DialogKeys.Answer(Keys.Right, Keys.Right, Keys.Up, Keys.Return);   // day, month, year + 1
 				r.Open("Дата и время");
 				Assert.Equal(year + 1, Menu.Time.GetDateTime().Year);
 				Assert.Equal(year + 1, form.Device.Now_Time.Year);
@@ -223,7 +178,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			r.Open("Архив", "Параметры архивации");
 			MenuItemClass start = r.Focused().GetItem(3);
 			string old = start.GetValStr();
-			r.Answer(Keys.None, Keys.Up, Keys.Right, Keys.Up, Keys.Up, Keys.Return);   // after its first paint
+			DialogKeys.Answer(Keys.None, Keys.Up, Keys.Right, Keys.Up, Keys.Up, Keys.Return);   // after its first paint
 			r.Open("Время начала: ");
 			Assert.Equal("01:02:00", start.GetValStr().Substring(0, 8));
 			Assert.NotEqual(old, start.GetValStr());
@@ -244,7 +199,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			r.Press(Keys.Escape);
 			Assert.False(form.ErrorLog.Visible);
 
-			r.Answer(Keys.Return);
+			DialogKeys.Answer(Keys.Return);
 			r.Open("Выгрузка журналов");
 			Assert.Contains(err, File.ReadAllText(r.Usb + "/PMT" + form.Device.ZavNumber + "_Logs/Errors.log"));
 
@@ -287,9 +242,9 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			r.Press(Keys.Escape);
 			Assert.False(dvv.Visible);
 
-			r.Answer(Keys.Return);
+			DialogKeys.Answer(Keys.Return);
 			r.Open("Тест USB");
-			Assert.Contains(Constants_Enums.USBflashTestOkText, r.Seen.Last());
+			Assert.Contains(Constants_Enums.USBflashTestOkText, DialogKeys.Seen.Last());
 			Assert.Equal(4, File.ReadAllLines(r.Usb + "/USBtest.rmt").Length);
 		});
 	}
@@ -311,10 +266,10 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			PenClass pen = form.Device.Pen.Count > 0 ? (PenClass)form.Device.Pen[0] : form.Device.AddPen("");
 			string old = pen.Calc;
 			r.Open("Настройка прибора", "Перья", pen.Name);
-			r.Answer(Typed("2*(3"));
-			r.Answer(Keys.Return);
+			DialogKeys.Answer(Typed("2*(3"));
+			DialogKeys.Answer(Keys.Return);
 			r.Open("Расчёт: ");
-			Assert.Contains(Constants_Enums.ErrFuncText.Trim(), String.Join(" ", r.Seen.ToArray()));
+			Assert.Contains(Constants_Enums.ErrFuncText.Trim(), String.Join(" ", DialogKeys.Seen.ToArray()));
 			pen.Set_Calc(old);
 		});
 	}
@@ -361,20 +316,20 @@ public class ServiceTests : IClassFixture<RecorderUi>
 				Assert.True(find.Visible);
 				Assert.Equal(0, form.Controls.GetChildIndex(find));
 				r.Press(Keys.Down, Keys.Down, Keys.Down);                // minimum time
-				r.Answer(Typed("01.01.2020 00:00:30"));
+				DialogKeys.Answer(Typed("01.01.2020 00:00:30"));
 				r.Press(Keys.Return);
 				r.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down);
-				r.Answer(Keys.Right, Keys.Return);                       // found: don't jump to it
+				DialogKeys.Answer(Keys.Right, Keys.Return);                       // found: don't jump to it
 				r.Press(Keys.Return);
-				Assert.Contains("Время: 01.01.2020 00:00:40; Значение: 2;", String.Join(" ", r.Seen.ToArray()));
+				Assert.Contains("Время: 01.01.2020 00:00:40; Значение: 2;", String.Join(" ", DialogKeys.Seen.ToArray()));
 
 				r.Press(Keys.Up, Keys.Up, Keys.Up, Keys.Up);
-				r.Answer(Typed("01.01.2099 00:00:00"));
+				DialogKeys.Answer(Typed("01.01.2099 00:00:00"));
 				r.Press(Keys.Return);
 				r.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Down);
-				r.Answer(Keys.Return);
+				DialogKeys.Answer(Keys.Return);
 				r.Press(Keys.Return);
-				Assert.Contains(Constants_Enums.ArhNoFindText, r.Seen.Last());
+				Assert.Contains(Constants_Enums.ArhNoFindText, DialogKeys.Seen.Last());
 				r.Press(Keys.Escape);
 				Assert.False(find.Visible);
 			});
@@ -388,7 +343,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 
 	static void Key(Form f, Keys k)
 	{
-		typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { new KeyEventArgs(k) });
+		DialogKeys.Raise(f, "OnKeyDown", new KeyEventArgs(k));
 		Application.DoEvents();
 	}
 
@@ -412,10 +367,10 @@ public class ServiceTests : IClassFixture<RecorderUi>
 				ArhivDataSelect sel = Application.OpenForms.OfType<ArhivDataSelect>().Single();
 				ListBox days = sel.Controls.OfType<ListBox>().Single();
 				while (!days.SelectedItem.ToString().StartsWith("01.01.2020")) Key(sel, Keys.Down);
-				r.Answer(Keys.Return);
+				DialogKeys.Answer(Keys.Return);
 				Key(sel, Keys.Return);
 				Assert.True(File.Exists(Path.Combine(r.Usb, "ARHrep", form.Device.Name, prj, "DB", pen.DBName, "20200101.dat")));
-				r.Answer(Keys.Return);
+				DialogKeys.Answer(Keys.Return);
 				Key(sel, Keys.F1);
 				Assert.DoesNotContain(t0, form.Device.DataBase.GetDays(prj).Cast<DateTime>());
 				Key(sel, Keys.Escape);
@@ -445,7 +400,7 @@ public class ServiceTests : IClassFixture<RecorderUi>
 				r.Open("Копирование отчётов");
 				Menu.MemoryStateForm msf = Application.OpenForms.OfType<Menu.MemoryStateForm>().Single();
 				msf.Refresh();
-				r.Answer(Keys.Return);
+				DialogKeys.Answer(Keys.Return);
 				Key(msf, Keys.Return);
 				Key(msf, Keys.Escape);
 			});
@@ -473,11 +428,11 @@ public class UpdateModeTests
 			File.WriteAllLines(r.Usb + "/Update/Update.rmt", new[] { "9.9.9", "01.01.2030" });
 			r.OnUi(() =>
 			{
-				r.Answer(Keys.Return, Keys.Return);                      // the versions, then "yes"
+				DialogKeys.Answer(Keys.Return, Keys.Return);                      // the versions, then "yes"
 				r.Open("Настройка прибора", "Настройки прибора", "Обновление ПО");
 			});
 			r.Dispose();
-			return new[] { r.Form.IsDisposed.ToString(), (Threads.General_interface == null).ToString(), r.Seen[0], r.Seen[1] };
+			return new[] { r.Form.IsDisposed.ToString(), (Threads.General_interface == null).ToString(), DialogKeys.Seen[0], DialogKeys.Seen[1] };
 		}
 	}
 

@@ -47,21 +47,21 @@ public class StartTests
 			X("key Return");
 			Until(() => f.MenuMode);
 			X("key Return", "key Return", "key 1", "key F9");
-			Until(() => Dialog() is MessageForm);
+			Until(() => DialogKeys.Dialog() is MessageForm);
 			X("key Return");
-			Until(() => Dialog() == null);
+			Until(() => DialogKeys.Dialog() == null);
 			Assert.Equal(-1, f.AccessC.CurrentUserID);
 			X("key Return", "key Return", "key 0", "key F9");
-			Until(() => Dialog() is MessageForm);
+			Until(() => DialogKeys.Dialog() is MessageForm);
 			X("key Return");
-			Until(() => f.AccessC.CurrentUserID == 0 && Dialog() == null);
+			Until(() => f.AccessC.CurrentUserID == 0 && DialogKeys.Dialog() == null);
 			X("key Down", "key Down", "key Down", "key Down", "key Return");
-			Until(() => Dialog() is Menu.TimeForm);
-			int day = Convert.ToInt32(Dialog().Controls.Find("Day", false)[0].Text);
+			Until(() => DialogKeys.Dialog() is Menu.TimeForm);
+			int day = Convert.ToInt32(DialogKeys.Dialog().Controls.Find("Day", false)[0].Text);
 			X("key Up");
-			Until(() => Convert.ToInt32(Dialog().Controls.Find("Day", false)[0].Text) != day);
+			Until(() => Convert.ToInt32(DialogKeys.Dialog().Controls.Find("Day", false)[0].Text) != day);
 			X("key Escape");
-			Until(() => Dialog() == null);
+			Until(() => DialogKeys.Dialog() == null);
 			X("key Up");
 			Until(() => DialogKeys.Focused().SelectedItem.Name == "Архив");
 		});
@@ -80,13 +80,6 @@ public class StartTests
 	{
 		for (int i = 0; i < 100 && !done(); i++) Thread.Sleep(100);
 		Assert.True(done());
-	}
-
-	static Form Dialog()
-	{
-		foreach (Form d in Application.OpenForms)
-			if (d.Modal && d.Visible) return d;
-		return null;
 	}
 
 	// MainForm.Main as the starter runs PMT59.exe, over a device storage of the test that holds the
