@@ -98,8 +98,9 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
             Assert.Equal(-1, form.AccessC.CurrentUserID);
             Assert.False(form.NewMenu.menu.BaseNode.GetItem(2).Active);
 
-            Press(Keys.Return);
-            Answer(admin.Password, Keys.F9, Keys.Return);
+            Press(Keys.Return);                                           // every row of the keyboard and back
+            Answer(Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up, Keys.Up,
+                admin.Password, Keys.F9, Keys.Return);
             Press(Keys.Return);
             Assert.Equal(0, form.AccessC.CurrentUserID);
             Assert.True(form.NewMenu.menu.BaseNode.GetItem(2).Active);
@@ -129,6 +130,28 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
             Press(Keys.Return);
             Assert.Equal("77", address.GetValStr());
             ((Menu.VirtualKeyboard.VirtualKeyboardFullForm.Set_Val_Handler)address.ItemObject)(old);
+        });
+    }
+
+    [Fact]
+    public void SetpointTestReturnsToTheTestsPanel()
+    {
+        OnUi(() =>
+        {
+            form.AccessC.CurrentUserID = 0;
+            form.NewMenu.menu.ReDraw();
+            Select("Настройка прибора");
+            Press(Keys.Return);
+            Select("Тесты");
+            Press(Keys.Return);
+            Select("Реле уставок");
+            Press(Keys.Return);
+            Assert.False(form.MenuMode);
+            Press(Keys.Down);
+            for (int i = 0; i < 100 && !form.MenuMode; i++) { Press(Keys.Escape); Thread.Sleep(50); }
+            Assert.Equal("Реле уставок", Focused().SelectedItem.Name);
+            Press(Keys.Up);                                               // item 0 of Тесты (ExecuteTests)
+            Assert.StartsWith("Эмуляция", Focused().SelectedItem.Name);
         });
     }
 

@@ -59,17 +59,18 @@ namespace SELVETIX
 			switch (e.KeyCode)
 			{
 				case Keys.Return:
-					EnterMenu();
+					EnterMenu(true);
 					break;
 				case Keys.Escape:
 				case Keys.F8:
-					if (Device.PenUstValEmul)
+					bool fromTest = Device.PenUstValEmul;
+					if (fromTest)
 					{
 						if (!Device.HideScreen()) break;
 						ClearUstTest();
 						Device.CloseTestMode();
 					}
-					EnterMenu();
+					EnterMenu(!fromTest);
 					break;
 				case Keys.Left:
 					SwitchScreen(-1);
@@ -103,14 +104,15 @@ namespace SELVETIX
 		/// <summary>
 		/// Экран закрывается, только когда его формы дорисовались; иначе нажатие пропадает.
 		/// </summary>
-		void EnterMenu()
+		void EnterMenu(bool afresh)
 		{
 			if (!Device.HideScreen()) return;
 			ControlPnl.Visible = false;
 			MenuMode = true;
 			ModeNameLbl.Text = "Главное меню";
-			// Главная панель рисуется заново, с правами того, кто вошёл сейчас.
-			NewMenu.menu.BaseNode.Visible = false;
+			// С экранов главная панель рисуется заново, с правами того, кто вошёл сейчас;
+			// из теста уставок меню возвращается в открытую панель.
+			if (afresh) NewMenu.menu.BaseNode.Visible = false;
 			NewMenu.menu.Show();
 		}
 

@@ -288,7 +288,8 @@ namespace Menu.VirtualKeyboard
 							continue;
 						row.Add(NewKey(alph[i, j], CmdChar, 1));
 					}
-					Rows.Add(row);
+					// Строка без клавиш (у пароля) не выбирается
+					if (row.Count > 0) Rows.Add(row);
 				}
 			}
 			row = new ArrayList();
