@@ -117,12 +117,7 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
     {
         OnUi(() =>
         {
-            form.AccessC.CurrentUserID = 0;
-            form.NewMenu.menu.ReDraw();
-            Select("Настройка прибора");
-            Press(Keys.Return);
-            Select("Настройки прибора");
-            Press(Keys.Return);
+            LogInAndOpen("Настройка прибора", "Настройки прибора");
             Select("Сетевой адрес: ");
             MenuItemClass address = Focused().SelectedItem;
             string old = address.GetValStr();
@@ -138,14 +133,7 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
     {
         OnUi(() =>
         {
-            form.AccessC.CurrentUserID = 0;
-            form.NewMenu.menu.ReDraw();
-            Select("Настройка прибора");
-            Press(Keys.Return);
-            Select("Тесты");
-            Press(Keys.Return);
-            Select("Реле уставок");
-            Press(Keys.Return);
+            LogInAndOpen("Настройка прибора", "Тесты", "Реле уставок");
             Assert.False(form.MenuMode);
             Press(Keys.Down);
             for (int i = 0; i < 100 && !form.MenuMode; i++) { Press(Keys.Escape); Thread.Sleep(50); }
@@ -189,6 +177,18 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
     {
         for (int i = 0; i < 30 && Focused().SelectedItem.Name != name; i++) Press(Keys.Down);
         Assert.Equal(name, Focused().SelectedItem.Name);
+    }
+
+    // As the administrator, each item selected and entered in turn.
+    static void LogInAndOpen(params string[] path)
+    {
+        form.AccessC.CurrentUserID = 0;
+        form.NewMenu.menu.ReDraw();
+        foreach (string name in path)
+        {
+            Select(name);
+            Press(Keys.Return);
+        }
     }
 
     static System.Windows.Forms.Timer timer;
