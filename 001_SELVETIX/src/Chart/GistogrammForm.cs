@@ -814,10 +814,10 @@ namespace Chart
                         Tmpust.gistValue_new = false;
                         Tmpust.gistType_new = false;
                     }
-                    // A single-column redraw has repainted this bar's background, so yold is reset
+                    // A table redraw has repainted this bar's background, so yold is reset
                     // to the base. The next DrawNewCoordinate then fills the whole bar again from
                     // its base.
-                    if (tNum != Int32.MaxValue) ((PenHost)Screen.Pen[i]).yold = BarMinY;
+                    ((PenHost)Screen.Pen[i]).yold = BarMinY;
                 }
             }
         }
