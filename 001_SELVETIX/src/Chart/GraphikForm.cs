@@ -477,7 +477,7 @@ namespace Chart
                                         // step. All of them are drawn into the row at TPBorder.
                                         while (((DB.FrameData)Screen.TmpArray[Screen.DataIndex]).Date_Time <= DTUpBorder)
                                         {
-                                            k = 0;
+                                            k = 0; f = 0;
                                             #region Перья
 
                                             foreach (PenClass Pen in Screen.Pen)
@@ -668,7 +668,7 @@ namespace Chart
                                         while (((DB.FrameData)Screen.TmpArray[Screen.DataIndex]).Date_Time >= DTBotBorder.Add(TimeSpan.FromSeconds((double)(Time_OnPix.TotalSeconds * 7))))
                                         {
                                             #region Перья
-                                            k = 0;
+                                            k = 0; f = 0;
                                             foreach (PenClass Pen in Screen.Pen)
                                             {
                                                 if (!ThreadRunning) break;
@@ -1702,10 +1702,10 @@ namespace Chart
         /// </summary>
         public void Show(ScreenClass Screen, int X, int Y, int Width, int Height, byte Mode)
         {
-            this.Screen = Screen;
             StopThreads();
             if ((ArhViewThread != null) || (PMoveThread != null) || (SetPointThread != null) || (RedrawThread != null))
                 return;
+            this.Screen = Screen;
             int i;
             lock (Screen.Pen.SyncRoot)
                 for (i = 0; i < Screen.Pen.Count; i++)
@@ -1882,11 +1882,12 @@ namespace Chart
             UniPen.Color = CantColor;
             else UniPen.Color =  Color.Red;
 
-			FirstPaint(Align);
-				
             // An out-of-range speed index falls back to Pspeed.Length - 3, which is index 7 (250
             // ms per pixel).
             if (Screen.Graphic.PaperSpeed >= Pspeed.Length) Screen.Graphic.PaperSpeed = (byte)(Pspeed.Length - 3);
+
+			FirstPaint(Align);
+				
             if (Screen.ParentDevice.TypeOfScreenData == 0)
             {
                 PMoveThread = new System.Threading.Timer(new TimerCallback(WorkPaperMove), null, 0, Pspeed[Screen.Graphic.PaperSpeed]);
@@ -1924,9 +1925,9 @@ namespace Chart
             {
                 this.Graphik = GraphicsVALMETRA.FromControl(this);
                 
-                FirstPaint(Align);
                 if (Screen.Graphic.PaperSpeed >= Pspeed.Length) 
                     Screen.Graphic.PaperSpeed = (byte)(Pspeed.Length - 3);
+                FirstPaint(Align);
 				
                 ThreadRunning = true;
 				RedrawThread = new System.Threading.Thread(new System.Threading.ThreadStart(RedrawWork));
