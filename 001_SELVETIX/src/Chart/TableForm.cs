@@ -121,8 +121,7 @@ namespace Chart
             int speace = 0;
             string stmp="0";
             // Clearing FirstDraw here stops later Paint events from rebuilding the table and
-            // starting a second thread. It also lets End get past its early return and wait for
-            // this thread.
+            // starting a second thread. End clears it too, so a Paint after End starts nothing.
             if (FirstDraw)
             {
                 FirstDraw = false;
@@ -781,8 +780,7 @@ namespace Chart
         public Boolean End()
         {
             int speace = 0;
-        if (FirstDraw) 
-            return true;
+            FirstDraw = false;
             while (Testthread != null)//Завершаем Thread если необходимо
             {
                 ThreadRunning = false;
@@ -830,7 +828,7 @@ namespace Chart
         //Обработчик отрисовки
         private void Form_Paint(object sender, PaintEventArgs e)
         {
-            // FirstDraw stays true until Work clears it, so the table is built and the thread
+            // FirstDraw stays true until Work or End clears it, so the table is built and the thread
             // started only on the first Paint after Show.
             if (FirstDraw)//Первая отрисовка
             {
