@@ -125,7 +125,7 @@ namespace Chart {
                 // that pen for this pass.
                 for(int j=0; j<Screen.Pen.Count; j++)
                 try {
-                    if(j > iLen)
+                    if(j >= iLen)
                         continue;
                     DoUstHi=false;
                     DoUstLo=false;
@@ -324,6 +324,16 @@ namespace Chart {
             IndexBarColor=Color.MediumOrchid;
             SeRowColor=Color.Gainsboro;
 
+            if(IndexValFont!=null)
+                IndexValFont.Dispose();
+            if(ChanValFont!=null) {
+                ChanValFont.Dispose();
+                ChanValFont=null;
+            }
+            if(Table!=null) {
+                Table.Dispose();
+                Table=null;
+            }
             IndexValFont=new OpenNETCF.Drawing.FontEx("GenericSansSerif", 12.5f, FontStyle.Bold);
             //---------------
             this.BackColor=PaperColor;
@@ -333,6 +343,8 @@ namespace Chart {
 
 
             
+            if(UniPen!=null)
+                UniPen.Dispose();
             UniPen=new PenVALMETRA(CantColor);
             // The actual start happens in Form_Paint: the graphics, layout and drawing thread are
             // created on the first paint after this.
