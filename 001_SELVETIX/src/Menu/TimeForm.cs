@@ -361,7 +361,7 @@ namespace Menu
 			if(e.KeyCode==Keys.Enter){
 				try{
 					// An invalid combination, such as a day outside the month range, throws here;
-					// the outer catch skips the update but the form still closes.
+					// the outer catch skips the update and leaves the form open.
 					DateTime iTime=new DateTime(Convert.ToInt32(Year.Text),Convert.ToInt32(Month.Text),
 						Convert.ToInt32(Day.Text),Convert.ToInt32(Hour.Text),Convert.ToInt32(Minute.Text),Convert.ToInt32(Sec.Text));
 					// Setting the clock backwards only shows a warning; the time is still applied
@@ -383,7 +383,7 @@ namespace Menu
 					// The device is given the clock value read back from the system, not iTime, so
 					// it gets whatever the OS actually accepted.
 					SELVETIX.MainForm.MForm.Device.Set_Time(Time.GetDateTime());}
-				catch{}
+				catch{return;}
 				MenuKeyUpDown(CurrPunkt,Color.White,Color.Black);//Перерисовка пункта меню
 				CurrPunkt=1;//Возвращение к первому пункту
 				MenuKeyUpDown(CurrPunkt,Color.MediumBlue,Color.Yellow);
