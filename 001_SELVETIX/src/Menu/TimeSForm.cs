@@ -244,6 +244,7 @@ namespace Menu
                         Sec.Text = "   " + T.ToString();
                         break;
                 }
+                TimeS = new TimeSpan(Convert.ToUInt16(Hour.Text), Convert.ToUInt16(Minute.Text), Convert.ToUInt16(Sec.Text));
             }
             catch
             {
@@ -401,8 +402,8 @@ namespace Menu
         }
 
         /// <summary>
-        /// The fields are rewritten from TimeS on every repaint. Stepped values are not saved back
-        /// to TimeS, so a repaint before Enter would put the opening value back.
+        /// The fields are rewritten from TimeS on every repaint. Stepped values are saved back
+        /// to TimeS, so a repaint before Enter keeps them.
         /// </summary>
         private void TimeForm_Paint(object sender, PaintEventArgs e)
         {
