@@ -389,8 +389,8 @@ namespace Menu
 
 			int maxWidth = 0;
 
-			// Visible rows are capped at 51, the number of prebuilt controls; the add row may make
-			// it 52, so CountPunkts can exceed the control count.
+			// Visible rows are capped at 51, the number of prebuilt controls; the add row is
+			// counted within that cap.
 			this.CountPunkts = (byte) pList.Count;
 
 			if (this.CountPunkts > this.MaxCountPunkts)
@@ -408,6 +408,8 @@ namespace Menu
 			if (pListAdd != null)
 			{
 				this.CountPunkts++;
+				if (this.CountPunkts > this.MaxCountPunkts)
+					this.CountPunkts = this.MaxCountPunkts;
 
 				// Keeps the row wide enough for the eight-letter "Добавить" label.
 				if (maxWidth < 8)
