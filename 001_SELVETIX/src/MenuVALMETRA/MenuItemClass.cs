@@ -186,8 +186,10 @@ namespace MenuVALMETRA {
             // The timer removes itself as soon as the panel loses focus, so the next focused
             // Redraw can start a fresh one.
             if (!ParentPanel.Focused) {
-                UpdateThread.Dispose();
-                UpdateThread = null;
+                Timer t = Interlocked.Exchange(ref UpdateThread, null);
+                if (t != null) {
+                    t.Dispose();
+                }
                 return;
             }
             // Nothing is painted until a full Redraw has set Drowed, so a tick cannot draw a value
