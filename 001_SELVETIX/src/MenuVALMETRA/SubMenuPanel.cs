@@ -491,6 +491,10 @@ namespace MenuVALMETRA
 					}
 
 					int tmp;
+					if (SelectedIndex>=ItemsCount)
+					{
+						SelectedIndex=ItemsCount-1;
+					}
 					tmp=SelectedIndex;
 					// Walks backwards with wrap-around to the nearest active, visible item. It
 					// stops after one full loop if there is none. SelectedItem must not be null
