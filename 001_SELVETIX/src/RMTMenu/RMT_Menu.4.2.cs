@@ -337,6 +337,11 @@ namespace RMTMenu
 					SELVETIX.Variables.PeriferalsClass FromD = (SELVETIX.Variables.PeriferalsClass)PerifListPanel.SelectedItem.ItemObject;
 					SELVETIX.Variables.PeriferalsClass ToD = (SELVETIX.Variables.PeriferalsClass)item.ItemObject;
 
+					foreach(SELVETIX.Variables.PeriferalsClass.Channal_class old in ToD.Channal)
+					{
+						old.Deleted = true;
+						old.DeleteSettings();
+					}
 					ToD.Channal.Clear();
 
 					foreach(SELVETIX.Variables.PeriferalsClass.Channal_class chan in FromD.Channal)
@@ -350,6 +355,7 @@ namespace RMTMenu
 						ch.MdParTyp = chan.MdParTyp;
 						ch.MdBytePos = chan.MdBytePos;
 						ch.MdBitPos = chan.MdBitPos;
+						ch.SaveSettings();
 					}
 					
 					// MODBUS request groups are rebuilt from the new channel addresses once, after
