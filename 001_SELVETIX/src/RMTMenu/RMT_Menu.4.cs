@@ -339,6 +339,7 @@ namespace RMTMenu
 			}
 
 			Device.EditMode = true;
+			SELVETIX.Threads.StartThreads();
 			SELVETIX.MainForm.MForm.InfoBox.Hide();
 			SELVETIX.MainForm.MForm.InfoBox.Refresh();
 
@@ -504,7 +505,8 @@ namespace RMTMenu
 				if(!Device.LoadProject(item.Name, false))
 					error = true;
 				SELVETIX.Variables.Constants_Enums.PrjDir = SELVETIX.Variables.Constants_Enums.ProjectsStorage + "\\";
-				Device.SaveProject(item.Name, true, true);
+				if(!error)
+					Device.SaveProject(item.Name, true, true);
 
 				Device.EditMode = false;
 
