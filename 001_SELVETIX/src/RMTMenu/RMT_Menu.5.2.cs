@@ -236,8 +236,14 @@ namespace RMTMenu
 			}
 			SELVETIX.MainForm.MForm.InfoBox.Show(Variables.Constants_Enums.WaitKonfigSaveCaption, Variables.Constants_Enums.WaitKonfigSaveText);
 			SELVETIX.MainForm.MForm.InfoBox.Refresh();
-			Device.SaveProject(Name, true, false);
-			Message.ShowDialog(Variables.Constants_Enums.SaveOkText, Variables.Constants_Enums.SaveCaption, 1);
+			if (!Device.SaveProject(Name, true, false))
+			{
+				Message.ShowDialog(Variables.Constants_Enums.SaveSettingsErrText, Variables.Constants_Enums.SaveCaption, 1);
+			}
+			else
+			{
+				Message.ShowDialog(Variables.Constants_Enums.SaveOkText, Variables.Constants_Enums.SaveCaption, 1);
+			}
 			SELVETIX.MainForm.MForm.InfoBox.Hide();
 			SELVETIX.MainForm.MForm.InfoBox.Refresh();
 		}
@@ -307,7 +313,10 @@ namespace RMTMenu
 			{
 				Name = "U s e r s";
 			}
-			if (Directory.Exists(Variables.Constants_Enums.ProjectsStorage + "\\" + Name) && Message.ShowDialog(Variables.Constants_Enums.ProjectAlreadyExistsText, Variables.Constants_Enums.WarningCaption, 0) == DialogResult.No)
+			// The folder is looked up under the name as ExecuteNew will check it.
+			Device.CheckName.Name = "";
+			Device.CheckName.Set_Name(Name);
+			if (Device.CheckName.Name != "" && Directory.Exists(Variables.Constants_Enums.ProjectsStorage + "\\" + Device.CheckName.Name) && Message.ShowDialog(Variables.Constants_Enums.ProjectAlreadyExistsText, Variables.Constants_Enums.WarningCaption, 0) == DialogResult.No)
 			{
 				return;
 			}
@@ -422,14 +431,17 @@ namespace RMTMenu
 				// PrjDir points at the USB folder only while LoadProject runs, so the
 				// configuration is read from the flash drive. It is set back to internal storage
 				// before SaveProject, so the loaded configuration is then written locally under
-				// the same name. The save runs even when the load failed.
+				// the same name. The save is skipped when the load failed.
 				Variables.Constants_Enums.PrjDir = Variables.Constants_Enums.ProjectsUSB + "\\";
 				if (!Device.LoadProject(item.Name, false))
 				{
 					flag = true;
 				}
 				Variables.Constants_Enums.PrjDir = Variables.Constants_Enums.ProjectsStorage + "\\";
-				Device.SaveProject(item.Name, true, true);
+				if (!flag)
+				{
+					Device.SaveProject(item.Name, true, true);
+				}
 				SELVETIX.Threads.StartThreads();
 			}
 			else
@@ -522,7 +534,7 @@ namespace RMTMenu
 				return;
 			}
 			NewUSBName = Device.CheckName.Name;
-			if (Directory.Exists(Variables.Constants_Enums.ProjectsUSB + "\\" + Name) && Message.ShowDialog(Variables.Constants_Enums.ProjectAlreadyExistsText, Variables.Constants_Enums.WarningCaption, 0) == DialogResult.No)
+			if (Directory.Exists(Variables.Constants_Enums.ProjectsUSB + "\\" + NewUSBName) && Message.ShowDialog(Variables.Constants_Enums.ProjectAlreadyExistsText, Variables.Constants_Enums.WarningCaption, 0) == DialogResult.No)
 			{
 				return;
 			}
