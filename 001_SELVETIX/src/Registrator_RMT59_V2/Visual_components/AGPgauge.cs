@@ -110,6 +110,8 @@ namespace Registrator_RMT59_V2.Visual_components
     {
 
         System.Drawing.Graphics g = this.CreateGraphics();
+        try
+        {
 
         if (MinDiap==MaxDiap) return;
         if( EndAngle==StartAngle) return;
@@ -187,6 +189,11 @@ namespace Registrator_RMT59_V2.Visual_components
         b1 = new SolidBrush(ArrowEndColor);
         g.FillPolygon(b1,p.ToArray());
         b1.Dispose();
+        }
+        finally
+        {
+            g.Dispose();
+        }
     }
 
   
@@ -328,7 +335,7 @@ namespace Registrator_RMT59_V2.Visual_components
         gaugeBrush.Dispose();
 
         double h = (MaxDiap - MinDiap) / MajorTickCount;
-        double hAngle = (EndAngle - StartAngle) / MajorTickCount;
+        double hAngle = (double)(EndAngle - StartAngle) / MajorTickCount;
         double mAngle = hAngle / MinorTickCount;
 
         TickOffset = FontSize / 2;
