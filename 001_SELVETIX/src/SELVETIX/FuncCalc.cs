@@ -316,6 +316,7 @@ namespace SELVETIX
                         IsError = 0;
                         this.CalculateFunc(((TSParam)this.IOStringParams[i]).Value, out x, out err);
                         if (err) return;
+                        if (isNeg) x = -x;
                     }
                 }
             }
@@ -338,6 +339,14 @@ namespace SELVETIX
         private void InsertdoubleToStr(ref String Func, int StartPos, int EndPos, double Num)
         {
             Func = Func.Remove(StartPos, EndPos - StartPos + 1);
+            // A minus right after '*' or '/' is folded into the value, so "2*-(1+1)" becomes
+            // "2*[-2.000000000]" and the right operand stays one bracketed number.
+            if (StartPos >= 2 && Func[StartPos - 1] == '-' && (Func[StartPos - 2] == '*' || Func[StartPos - 2] == '/'))
+            {
+                Func = Func.Remove(StartPos - 1, 1);
+                --StartPos;
+                Num = -Num;
+            }
             Num = System.Math.Round(Num, 8);
             String NumStr = Num.ToString("F9");
             NumStr = '[' + NumStr + ']';
@@ -464,7 +473,7 @@ namespace SELVETIX
                             break;
                         }
                         else if (Func[a + 1] != '[')
-                            if (Func[i + 1] == '+' || Func[i + 1] == '-' || Func[i + 1] == '*' || Func[i + 1] == '/'
+                            if (Func[i + 1] == '+' || (Func[i + 1] == '-' && i != a) || Func[i + 1] == '*' || Func[i + 1] == '/'
                             || Func[i + 1] == '|' || Func[i + 1] == '&')
                             {
                                 EndPos = i;
@@ -533,7 +542,8 @@ namespace SELVETIX
                                 break;
                             }
                             else if (Func[a - 1] != ']')
-                                if (Func[i - 1] == '+' || Func[i - 1] == '|' || Func[i - 1] == '&' || Func[i - 1] == '-')
+                                if (Func[i - 1] == '+' || Func[i - 1] == '|' || Func[i - 1] == '&' || Func[i - 1] == '-'
+                                || Func[i - 1] == '<' || Func[i - 1] == '>' || Func[i - 1] == '=')
                                 {
                                     StartPos = i;
                                     break;
@@ -549,7 +559,8 @@ namespace SELVETIX
                                 break;
                             }
                             else if (Func[a + 1] != '[')
-                                if (Func[i + 1] == '+' || Func[i + 1] == '|' || Func[i + 1] == '&' || Func[i + 1] == '-')
+                                if (Func[i + 1] == '+' || Func[i + 1] == '|' || Func[i + 1] == '&' || Func[i + 1] == '-'
+                                || Func[i + 1] == '<' || Func[i + 1] == '>' || Func[i + 1] == '=')
                                 {
                                     EndPos = i;
                                     break;
@@ -1374,7 +1385,7 @@ namespace SELVETIX
                             if (Func[i] == '(') --ParCount;
                             if (ParCount == 0)
                             {
-                                if (Func[i] == '+' || Func[i] == '-')
+                                if (Func[i] == '+' || (Func[i] == '-' && !(i > 0 && (Func[i - 1] == '*' || Func[i - 1] == '/'))))
                                 {
                                     this.Operator += Func[i];
                                     this.X1 = new OperClass(FC, Func.Substring(0, i));
@@ -1526,7 +1537,7 @@ namespace SELVETIX
             {
                 get
                 {
-                    if (this.Operator == "d")
+                    if (this.Param != null)
                     {
                         if (this.Param != null)
                         {
@@ -1641,6 +1652,8 @@ namespace SELVETIX
                                     double y = 0;                                    
                                     double xx=0;
                                     bool first=true;
+                                    bool haveT1=false, spread=false;
+                                    double t1=0;
                                     foreach(GradPoint G in this.GradMass)
                                     {
                                         if(first) 
@@ -1648,6 +1661,8 @@ namespace SELVETIX
                                             first=false; continue;
                                         }
                                         TimeSpan TS=G.Time.Subtract(Dt0);
+                                        if (!haveT1) { t1 = TS.TotalMinutes; haveT1 = true; }
+                                        else if (TS.TotalMinutes != t1) spread = true;
                                         xy += G.Value * TS.TotalMinutes;
                                         y += G.Value;
                                         x += TS.TotalMinutes;
@@ -1660,6 +1675,8 @@ namespace SELVETIX
                                     // is Count-1, so n matches the points summed. Example: points
                                     // at 1 and 2 min with values 10 and 14 give n=2, x=3, y=24,
                                     // xy=38, xx=5, so (2*38-24*3)/(2*5-9) = 4 per minute.
+                                    // Fewer than two summed points, or all of them at one time: no slope.
+                                    if (!spread) return 0;
                                     double Grad =(n*xy-(y*x))/(n*xx-x*x);
 
                                     return Grad;
