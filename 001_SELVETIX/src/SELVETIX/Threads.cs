@@ -271,8 +271,8 @@ namespace SELVETIX
         #region <<< ПРОВЕДЕНИЕ ОБЩЕГО ПОИСКА УСТРОЙСТВ >>>
         public static void StartFindThread()
         {
-            // Only one search runs at a time. The field is reset to null only when the search
-            // thread finishes normally.
+            // Only one search runs at a time. The field is reset to null when the search thread
+            // ends.
             if (Threads.FindPeriferals_interface == null)
             {
                 Threads.FindPeriferals_interface = new Thread(new ThreadStart(FindPeriferalsThread.Work));
@@ -466,6 +466,8 @@ namespace SELVETIX
                     if (!Threads.StopThreads())
                     {
                         Variables.Constants_Enums.SetErrorEvent(null, new ErrorEventArgs("Поиск устройств. Невозможно закрыть поток(ки).", 0));
+                        Threads.StartThreads();
+                        Threads.FindPeriferals_interface = null;
                         return;
                     }
 
@@ -476,8 +478,18 @@ namespace SELVETIX
                     Threads.StartThreads();
                     Threads.FindPeriferals_interface = null;
                 }
-                catch
+                catch (Exception err)
                 {
+                    Threads.FindPeriferals_interface = null;
+                    Variables.Constants_Enums.SetErrorEvent(null, new ErrorEventArgs("Поиск устройств. Ошибка: " + err.Message, 0));
+                    try
+                    {
+                        Threads.StartThreads();
+                    }
+                    catch (Exception err2)
+                    {
+                        Variables.Constants_Enums.SetErrorEvent(null, new ErrorEventArgs("Поиск устройств. Потоки не запущены: " + err2.Message, 0));
+                    }
                 }
             }
         }
