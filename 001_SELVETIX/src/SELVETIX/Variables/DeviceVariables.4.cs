@@ -178,6 +178,7 @@ namespace SELVETIX.Variables
             #endregion
             
             StreamReader SettToLoad = null;
+            bool Loaded = true;
             try
             {
                 #region Проверяем наличие проекта
@@ -859,7 +860,7 @@ namespace SELVETIX.Variables
             }
             catch (Exception Exc)
             {
-
+                Loaded = false;
                 Constants_Enums.SetErrorEvent(this, new ErrorEventArgs("Сбой загрузки проекта <" + PrjName + ">. " + Exc.Message, 0));
             }
             finally
@@ -881,6 +882,7 @@ namespace SELVETIX.Variables
             // Runs even after a failed load, using the time-zone-adjusted Now_Time.
             if(!DataBase.Initiate(PrjName, Now_Time))
                 Constants_Enums.SetErrorEvent(this, new ErrorEventArgs("Невозможно выполнить подключение к БД проекта <" + PrjName + ">.", 0));
+            if (!Loaded) return false;
             Constants_Enums.SetEVENTEvent(this, new EVENTEventArgs("Конфигурация '" + PrjName + "' загружена.", 0));
             return true;
         }
