@@ -1159,7 +1159,7 @@ namespace SELVETIX.Variables {
 										}
 									} else if (PenPointer>((Pen[R0 - 1] as PenClass).Ust.Count+(Pen[R0 - 1] as PenClass).Trend.Count)) {
 										return SetMODBUSerror(Data,0x02);
-									} else if (PenPointer<((Pen[R0 - 1] as PenClass).Ust.Count)) { //информация о уставке в линии
+									} else if (PenPointer<=((Pen[R0 - 1] as PenClass).Ust.Count)) { //информация о уставке в линии
 										switch (tmp2) {
 											case 0x0000:///PointPointer
 												im[iter]=0;
@@ -1958,6 +1958,7 @@ answer:
 												tcount+=1;
 												DevAddr=ans2[tcount];
 												tcount+=1;
+												tcount+=2;
 												if (tcount >= cnt) {
 													break;
 												}
@@ -2057,6 +2058,7 @@ answer:
 											i10=i10<<8|ans2[tcount];
 											tcount+=1;
 											ZavNumber=i10.ToString();
+											tcount+=10;
 											if (tcount>=cnt) {
 												break;
 											}
@@ -2182,6 +2184,7 @@ answer:
 														break;
 													}
 												}
+												tcount+=2;
 												if (tcount>=cnt) {
 													break;
 												}
@@ -2684,7 +2687,7 @@ answer:
 										}
 									} else if (PenPointer>((Pen[R0-1] as PenClass).Ust.Count+(Pen[R0-1] as PenClass).Trend.Count)) {
 										return SetMODBUSerror(Data,0x02);
-									} else if (PenPointer<((Pen[R0-1] as PenClass).Ust.Count)) { /*информация о уставке в линии*/
+									} else if (PenPointer<=((Pen[R0-1] as PenClass).Ust.Count)) { /*информация о уставке в линии*/
 										switch (tmp2) {
 											case 0x000:///PointPointer
 												tcount+=1;
@@ -2710,6 +2713,7 @@ answer:
 														break;
 													}
 												}
+												tcount+=2;
 												if (tcount>=cnt) {
 													break;
 												}
@@ -2805,6 +2809,7 @@ answer:
 														break;
 													}
 												}
+												tcount+=2;
 												if (tcount>=cnt) {
 													break;
 												}
@@ -2861,6 +2866,7 @@ answer:
 													break;
 												}
 											}
+											tcount+=2;
 											if (tcount>=cnt) {
 												break;
 											}
