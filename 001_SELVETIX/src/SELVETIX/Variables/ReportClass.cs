@@ -1266,6 +1266,12 @@ namespace SELVETIX.Variables
                             return;
                         }
                         long pos = FileIndex * PageLength;
+                        if ((fs.Length < pos + PageLength) || (fs.Length >= (1000000)))
+                        {
+                            fs.Close();
+                            File.Move(path + "\\" + "Report.old", path + "\\" + "Report.selvetix");
+                            return;
+                        }
                         if (fs.Length >= pos + PageLength)
                         {
                             // The page is removed only when the file is under 1,000,000 bytes,
