@@ -548,9 +548,9 @@ namespace Chart
 		{
 			lock(this)
 			{
-				// While the first paint is still pending, End returns without releasing anything
-				// and leaves the form visible.
-				if(FirstDraw) return true;
+				// A form shown but not yet painted is hidden too, and its first Paint then does
+				// nothing.
+				FirstDraw = false;
 				if(UniPen != null){ UniPen.Dispose(); UniPen = null; }
 				if(GridPen != null){ GridPen.Dispose(); GridPen = null; }
 				if(ErasePen != null){ ErasePen.Dispose(); ErasePen = null; }

@@ -104,8 +104,7 @@ namespace Chart
             PenHost.UstClass tmpUst = null;
             PenHost tmpPen = null;
 
-            // Clearing this tells End that the thread has started. While it is still true, End
-            // returns at once without waiting or releasing anything.
+            // Clearing this keeps later Paint events from starting a second thread.
             FirstDraw = false;
             while (ThreadRunning)
             {
@@ -893,8 +892,9 @@ namespace Chart
         {
             Int32 i = 0;
 
-            // If the thread has not started yet, nothing needs stopping or releasing.
-            if (FirstDraw == true) return true;
+            // A form shown but not yet painted is hidden too, and its first Paint then starts
+            // nothing.
+            FirstDraw = false;
 
             if (Testthread != null) ThreadRunning = false;
             // Waits up to 100 x 100 ms = 10 s for the thread to finish. It returns false and keeps

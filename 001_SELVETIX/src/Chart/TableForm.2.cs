@@ -169,8 +169,8 @@ namespace Chart
 			string step = "0";
 			if (FirstDraw)
 			{
-				// FirstDraw is cleared once the thread runs. Until then End returns at once, since
-				// nothing has been drawn or allocated.
+				// FirstDraw is cleared once the thread runs, or by End, so a Paint after End starts
+				// nothing.
 				FirstDraw = false;
 			}
 			while (ThreadRunning)
@@ -818,10 +818,7 @@ namespace Chart
 		public bool End()
 		{
 			int i=0;
-			if(FirstDraw)
-			{
-				return true;
-			}
+			FirstDraw = false;
 			// Waits up to about 10 s. Resources are released only after the thread has stopped,
 			// because Work draws with them.
 			while(Testthread!=null)

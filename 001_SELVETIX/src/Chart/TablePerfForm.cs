@@ -360,11 +360,9 @@ namespace Chart {
         /// </summary>
         public bool End() {
             int TryMax=0;
-            // If no paint has happened yet, no thread was started and no table exists, so there is
-            // nothing to stop.
-            if(FirstDraw) {
-                return true;
-            }
+            // A form shown but not yet painted is hidden too, and its first Paint then starts
+            // nothing.
+            FirstDraw=false;
 
             while(Testthread!=null) {
                 if(Testthread!=null)
