@@ -2071,13 +2071,12 @@ namespace Chart {
         /// stopped, the call returns without changing anything.
         /// </summary>
         public void Show(SELVETIX.Variables.ScreenClass Screen, int X, int Y, int Width, int Height, byte Mode) {
-            this.Screen = Screen;
-
             StopThreads();
 
             if(!(SetPointThread == null && PMoveThread == null && ArhViewThread == null && RedrawThread == null)) {
                 return;
             }
+            this.Screen = Screen;
 
             //remove deleted pens from list
             lock(Screen.Pen.SyncRoot) {
@@ -2220,13 +2219,11 @@ namespace Chart {
         }
 
         /// <summary>
-        /// Frees the pens, fonts and drawing surface after stopping the threads. If the form was
-        /// never painted, nothing was created and it returns at once.
+        /// Frees the pens, fonts and drawing surface after stopping the threads. A form shown but
+        /// not yet painted is hidden too, and its first Paint then starts nothing.
         /// </summary>
         public bool End() {
-            if(FirstDraw) {
-                return true;
-            }
+            FirstDraw = false;
             bool result;
             StopThreads();
             lock(this) {
@@ -2267,13 +2264,12 @@ namespace Chart {
             else {
                 UniPen.Color = System.Drawing.Color.Red;
             }
-            FirstPaint(Align);
-
             // An out-of-range speed index falls back to Pspeed.Length - 3, which is index 7, 250
             // ms per pixel.
             if(Screen.Graphic.PaperSpeed >= Pspeed.Length) {
                 Screen.Graphic.PaperSpeed = (byte)(Pspeed.Length-3);
             }
+            FirstPaint(Align);
             if(Screen.ParentDevice.TypeOfScreenData == 0) {
                 // FirstLine is set after the move timer starts; the move step returns while it is
                 // set, so the first moves do nothing until WorkAddVal has placed the pens.
@@ -2310,10 +2306,10 @@ namespace Chart {
             if(FirstDraw) {
                 Graphik = DrawingVALMETRA.GraphicsVALMETRA.FromControl(this);
 
-                FirstPaint(Align);
                 if(Screen.Graphic.PaperSpeed >= Pspeed.Length) {
                     Screen.Graphic.PaperSpeed = (byte)(Pspeed.Length-3);
                 }
+                FirstPaint(Align);
                 ThreadRunning = true;
                 RedrawThread = new Thread(RedrawWork);
                 RedrawThread.Start();                
