@@ -1,6 +1,7 @@
 // The network (EthernetClass): the recorder's Modbus/TCP server answers a client on this machine
 // through DeviceVariables.ModbusTcpAnswer: pens' values (function 4), a write after the login
-// register (function 16), the exception for an unknown function, and the move to a new TCP port.
+// register (function 16), blocks written back as they were read, the exception for an unknown
+// function, and the move to a new TCP port.
 // Run with tests/env.sh (MONO_IOMAP) under Xvfb like the recorder.
 using System;
 using System.Net;
@@ -57,18 +58,58 @@ public class EthernetTests : IDisposable
         Assert.Equal(-3f, BitConverter.ToSingle(new[] { a[16], a[15], a[14], a[13] }, 0));
     }
 
-    [Fact]
-    public void WritesOnlyAfterLogin()
+    void LogIn()
     {
         Dev.COM = new COM_port(); // the login decodes the password with the internal port's table
-        byte[] setAddr = { 0, 0x0B, 0, 1, 2, 0, 17 };
-        byte[] a = Ask(0x10, setAddr);
-        Assert.Equal(new byte[] { 0x90, 7 }, new[] { a[7], a[8] });
         byte[] login = new byte[27];
         login[1] = 0xE0; login[3] = 11; login[4] = 22; login[7] = (byte)'0'; // user 0, password "0"
         Assert.Equal(0x10, Ask(0x10, login)[7]);
+    }
+
+    // A function 16 request that writes back the registers of a read answer from reg on.
+    static byte[] WriteBack(int reg, byte[] read)
+    {
+        byte[] d = new byte[5 + read[8]];
+        d[0] = (byte)(reg >> 8); d[1] = (byte)reg; d[3] = (byte)(read[8] / 2); d[4] = read[8];
+        Array.Copy(read, 9, d, 5, read[8]);
+        return d;
+    }
+
+    [Fact]
+    public void WritesOnlyAfterLogin()
+    {
+        byte[] setAddr = { 0, 0x0B, 0, 1, 2, 0, 17 };
+        byte[] a = Ask(0x10, setAddr);
+        Assert.Equal(new byte[] { 0x90, 7 }, new[] { a[7], a[8] });
+        LogIn();
         a = Ask(0x10, setAddr);
         Assert.Equal(new byte[] { 0x10, 0, 0x0B, 0, 1 }, new[] { a[7], a[8], a[9], a[10], a[11] });
+        Assert.Equal(17, Dev.DevAddress);
+    }
+
+    // A block written back as it was read keeps its fields: the write skips the read-only registers
+    // in it (a setpoint's event flag, the version after the serial number), and the pen pointer
+    // reaches the pen's last setpoint.
+    [Fact]
+    public void BlocksWrittenBackAsReadKeepTheirFields()
+    {
+        LogIn();
+        PenClass pen = Dev.AddPen("");
+        pen.AddUst(""); pen.AddUst("");
+        Ask(0x10, 0, 0, 0, 1, 2, 0, 2);                 // the pens
+        Ask(0x10, 1, 0, 0, 1, 2, 0, 2);                 // pen 1, its second setpoint
+        byte[] a = Ask(3, 1, 1, 0, 19);                 // name, event, value, hysteresis, type, ...
+        Assert.Equal(3, a[7]);
+        byte[] v = BitConverter.GetBytes(42.5f);
+        Array.Reverse(v);
+        v.CopyTo(a, 9 + 22);
+        Assert.Equal(0x10, Ask(0x10, WriteBack(0x0101, a))[7]);
+        Assert.Equal(42.5, ((PenClass.UstClass)pen.Ust[1]).Value);
+
+        Ask(0x10, 0, 0, 0, 1, 2, 0, 0);                 // the device
+        a = Ask(3, 4, 1, 0, 8);                         // serial number, version, device address
+        a[9 + 15] = 17;
+        Assert.Equal(0x10, Ask(0x10, WriteBack(0x0401, a))[7]);
         Assert.Equal(17, Dev.DevAddress);
     }
 

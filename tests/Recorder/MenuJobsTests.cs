@@ -135,6 +135,28 @@ public class MenuJobsTests : IDisposable
 		Assert.Equal("Pressure", ((NamesClass)stored.Channal[1]).Name);
 	}
 
+	// The Modbus channels of one device copied onto another replace its channels, also after a restart.
+	[Fact]
+	public void ChannelsCopiedOntoAnotherDeviceAreKept()
+	{
+		OnUi(() =>
+		{
+			PeriferalsClass from = Device.AddPeriferal("Source"), to = Device.AddPeriferal("Target");
+			from.Type = to.Type = 0;
+			from.ExternalDevice = to.ExternalDevice = true;
+			from.AddChannal("4").MdAddr = 1283;
+			from.AddChannal("4").MdAddr = 1284;
+			to.AddChannal("4").MdAddr = 7;
+			Assert.True(Device.SaveProject(Device.PrjName, true, false));
+			Answer(Keys.Return);                                            // "copy?"
+			Go("Настройка прибора", "Периферийные устройства", "Список устройств", "Source", "Копировать ", "Target");
+			Leave();
+		});
+		Restart();
+		PeriferalsClass stored = Device.Periferals.Cast<PeriferalsClass>().Single(p => p.Name == "Target");
+		Assert.Equal(new ushort[] { 1283, 1284 }, stored.Channal.Cast<PeriferalsClass.Channal_class>().Select(c => c.MdAddr));
+	}
+
 	// A pen shows its formula and the module's value; a unit picked from the list and a name typed
 	// on the keyboard are stored on leaving the panel.
 	[Fact]

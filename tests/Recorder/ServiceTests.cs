@@ -162,6 +162,18 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			});
 			Thread.Sleep(1200);
 			Assert.Contains(form.StatusBar.Controls.Cast<Control>(), c => c.Text.StartsWith(form.Device.Now_Time.ToString("dd.MM.yyyy")));
+			r.OnUi(() =>
+			{
+				// The 31st in a 30-day month is refused and the dialog stays open for a valid date.
+				List<object> keys = new List<object> { Keys.Right };
+				keys.AddRange(Enumerable.Repeat((object)Keys.Up, 11));                            // December
+				keys.Add(Keys.Left);
+				keys.AddRange(Enumerable.Repeat((object)Keys.Up, 30));                            // the 31st
+				keys.AddRange(new object[] { Keys.Right, Keys.Down, Keys.Return, Keys.Up, Keys.Right, Keys.Up, Keys.Return });   // November, then December of the next year
+				DialogKeys.Answer(keys.ToArray());
+				r.Open("Дата и время");
+				Assert.Equal(new DateTime(year + 2, 12, 31), form.Device.Now_Time.Date);
+			});
 		}
 		finally
 		{
@@ -257,9 +269,18 @@ public class ServiceTests : IClassFixture<RecorderUi>
 		ch.Value = 21;
 		PenClass calc = dev.AddPen("");
 		calc.AddData(0, 0);
-		calc.Set_Calc("D1*2+1");
-		calc.RefreshPenValues(false);
-		Assert.Equal(43, calc.cValue);
+		// Each formula is worked out from its text at first, from its tree after that.
+		string[] formulas = { "D1*2+1", "D1*-2", "D1/-2", "D1*-(1+1)", "D1+1>3", "grad003D1" };
+		double[] values = { 43, -42, -10.5, -42, 1, 0 };
+		for (int f = 0; f < formulas.Length; f++)
+		{
+			calc.Set_Calc(formulas[f]);
+			for (int i = 0; i < 3; i++)
+			{
+				calc.RefreshPenValues(false);
+				Assert.Equal(values[f], calc.cValue);
+			}
+		}
 
 		r.OnUi(() =>
 		{
