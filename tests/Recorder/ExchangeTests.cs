@@ -1,4 +1,4 @@
-// Exchange with the measuring modules and with a SCADA master (issue 9): a recorder device whose ports
+// Exchange with the measuring modules and with a SCADA master: a recorder device whose ports
 // COM (internal bus), oCOM (external port) and COM3 (board controller) are pseudo-terminals with the
 // stand-ins of stubs/peers (or the test as a master) on their far ends, worked by SELVETIX.Threads.
 // Run with tests/env.sh (MONO_IOMAP) under Xvfb like the recorder.

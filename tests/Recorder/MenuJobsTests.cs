@@ -1,4 +1,4 @@
-// The menu's jobs (issue 6, jobs.md J22, J30-J39) on the shipped default project: each test starts the
+// The menu's jobs on the shipped default project: each test starts the
 // recorder on a copy of 001_SELVETIX/Projects/Default project in a folder of the test, works the panel
 // with keys through MainForm.KeyPressed (modal dialogs answered from a UI timer, as in MenuTests), and
 // where the job changes the configuration, restarts the recorder on the same folder and finds the change.

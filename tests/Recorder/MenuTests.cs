@@ -53,7 +53,7 @@ public class MenuTests : IClassFixture<MenuTests.Recorder>
         }
     }
 
-    // The handlers of jobs.md 3.D (CreatePenPanel/CreateChanPanel build the "Перо"/"Канал" panels).
+    // The menu's handlers (CreatePenPanel/CreateChanPanel build the "Перо"/"Канал" panels).
     static readonly string[] Handlers = ("AddAnalData AddDiskrData AddEventData AddPVIData AddRelData AddScreenSygnalData AddSygnalData " +
         "AddUserAccessRecord BeforeEscapeFrom BeforeRedrawChanListPanel BeforeRedrawCopyPerifListPanel BeforeRedrawDataTypePanel " +
         "BeforeRedrawEthernetPanel BeforeRedrawEventDataListPanel BeforeRedrawEventListPanel BeforeRedrawEventPropertiesPanel " +

@@ -1,4 +1,4 @@
-// Projects, users, events and reports from the recorder's menu (jobs.md J29, J20/J37, J33, J34, J24):
+// Projects, users, events and reports from the recorder's menu:
 // the main form as in MenuTests, its device folders in a folder of the test, keys through
 // MainForm.KeyPressed, modal dialogs answered from a UI timer. Run with tests/env.sh under Xvfb.
 using System;

@@ -1,4 +1,4 @@
-// The display screens (jobs J12-J19, J31, J42) on the recorder's own main form: a screen is set up as
+// The display screens on the recorder's own main form: a screen is set up as
 // the menu sets it and shown with Device.ShowScreen; what the screen forms draw is read back from the
 // screen (Xvfb) and must stand where the pens' values put it. The workers are stopped, so the values
 // are the ones the test gives. Run with tests/env.sh under Xvfb like the recorder.
