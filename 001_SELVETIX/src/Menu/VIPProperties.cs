@@ -9,7 +9,7 @@ namespace Menu
 	/// <summary>
 	/// Панель сведений о приборе: тип, заводской номер, версия ПО, конфигурация и
 	/// подключённые модули с их версиями. Показывается вместе со списком ошибок
-	/// MainForm.ErrList (RMT_Menu.9.cs ExecuteVIPLogs) и скрывается вместе с ним.
+	/// MainForm.ErrList (RMT_Menu.ScreensLogsTests.cs ExecuteVIPLogs) и скрывается вместе с ним.
 	/// </summary>
 	public class VIPProperties : Panel
 	{

@@ -1,7 +1,7 @@
 namespace RMTMenu
 {
 	/// <summary>
-	/// Уровни доступа для пунктов главного меню (RMT_Menu.13.cs BeforeRedrawMainPanel).
+	/// Уровни доступа для пунктов главного меню (RMT_Menu.MainRelaysOutputs.cs BeforeRedrawMainPanel).
 	/// Значения - индексы Constants_Enums.AccessArray, которые хранит AccessClass.AccessIndex.
 	/// </summary>
 	public static class UserLevelType
@@ -13,7 +13,7 @@ namespace RMTMenu
 	}
 
 	/// <summary>
-	/// Права на пункты панели настроек (RMT_Menu.4.2.cs), индексы Constants_Enums.AccessArray
+	/// Права на пункты панели настроек (RMT_Menu.PeriferalsSettings.cs), индексы Constants_Enums.AccessArray
 	/// </summary>
 	public static class AccessType
 	{

@@ -1,7 +1,7 @@
 namespace SELVETIX
 {
 	/// <summary>
-	/// Вид окна MessageForm для третьего аргумента ShowDialog (RMT_Menu.7.2.cs):
+	/// Вид окна MessageForm для третьего аргумента ShowDialog (RMT_Menu.PensEvents.cs):
 	/// 0 - вопрос Да/Нет, 1 - сообщение с кнопкой OK, как литералы 0 и 1 других вызовов.
 	/// </summary>
 	public static class WarningType
@@ -16,7 +16,7 @@ namespace SELVETIX
 	/// 37 - АЦП (MT6-01-IA6Ex), 38 - PRO-M / КДВ-В1 (входы и реле), 79 - PRO-M-4GSS1 (Threads.cs, опрос ";37;").
 	/// Модули MODBUS на внешнем порту дают код в регистре 1024; 16480 и 16487 - модули с реле
 	/// (маска реле в регистр 1292, входы из регистра 1283, PeriferalsClass.SetRelayState).
-	/// 0 - MODBUS-устройство, каналы которого задаются вручную (RMT_Menu.4.2.cs AddPeriferal).
+	/// 0 - MODBUS-устройство, каналы которого задаются вручную (RMT_Menu.PeriferalsSettings.cs AddPeriferal).
 	/// Коды ADAM_4018, PM320AEI и PRO_M_4GSS1_3RELAY_DIN10 в исходных файлах не встречаются.
 	/// </summary>
 	public enum DevicesType : ushort
