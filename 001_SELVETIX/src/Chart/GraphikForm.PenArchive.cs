@@ -2224,7 +2224,6 @@ namespace Chart {
         /// </summary>
         public bool End() {
             FirstDraw = false;
-            bool result;
             StopThreads();
             lock(this) {
                 if(UniPen != null) { UniPen.Dispose(); UniPen = null; }
@@ -2236,9 +2235,8 @@ namespace Chart {
                 if(ChanValFont != null) { ChanValFont.Dispose(); ChanValFont = null; }
                 if(Graphik != null) { Graphik.Dispose(); Graphik = null; }
                 Visible = false;
-                result = true;
             }
-            return result;
+            return true;
         }
 
         /// <summary>

@@ -1840,7 +1840,6 @@ namespace Chart
             // While the first Paint is pending, nothing has been drawn or started yet.
             if (FirstDraw) return true;
             StopThreads();
-            bool ret_ret_;
             lock (this)
             {
                 if (UniPen != null) { UniPen.Dispose(); UniPen = null; }
@@ -1853,10 +1852,9 @@ namespace Chart
 				if (Graphik != null) { Graphik.Dispose(); Graphik = null; }
 					
 				this.Visible = false;
-				ret_ret_ = true;
 
 			}
-            return ret_ret_;
+            return true;
 		}
         #endregion
 
