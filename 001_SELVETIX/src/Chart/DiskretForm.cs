@@ -88,7 +88,7 @@ namespace Chart
 			this.MinimizeBox = false;
 			this.Text = "GraphikForm";
 
-			this.Paint += new System.Windows.Forms.PaintEventHandler(this.GraphikForm_Paint);
+			this.Paint += new System.Windows.Forms.PaintEventHandler(this.DiskretForm_Paint);
 		}
 		#endregion
 
@@ -579,7 +579,7 @@ namespace Chart
 			SetPenName();
 		}
 
-		private void GraphikForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+		private void DiskretForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			if(FirstDraw){
 				// OkReady is set only after the drawing surface and pen lanes exist. Drawing calls

@@ -107,8 +107,8 @@ namespace Menu
 			this.MinimizeBox = false;
 			this.Name = "AddDataForPenForm";
 			this.Text = "Выбор канала";
-			this.Paint += new System.Windows.Forms.PaintEventHandler( this.AccessMenuForm_Paint );
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler( this.AccessMenuForm_KeyDown );
+			this.Paint += new System.Windows.Forms.PaintEventHandler( this.AddDataForPenForm_Paint );
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler( this.AddDataForPenForm_KeyDown );
 			this.ResumeLayout( false );
 		}
 		#endregion   Windows Form Designer generated code
@@ -120,7 +120,7 @@ namespace Menu
 		/// Every paint rebuilds both lists from the device model, returns focus to the device
 		/// column and clears the channel selection.
 		/// </summary>
-		private void AccessMenuForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+		private void AddDataForPenForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
 		{
 			int i;
 			DevList.Items.Clear();
@@ -165,7 +165,7 @@ namespace Menu
 			DevList.Focus();
 		}
 
-		private void AccessMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+		private void AddDataForPenForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
 			int i;
 			int index;

@@ -103,9 +103,9 @@ namespace Menu
             this.MinimizeBox = false;
             this.Name = "AddDiskrDataForm";
             this.Text = "Выбор данных";
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.AccessMenuForm_Paint);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.AddDiskrDataForm_Paint);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.AddDiskrDataForm_Closing);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.AccessMenuForm_KeyDown);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.AddDiskrDataForm_KeyDown);
             this.ResumeLayout(false);
         }
         #endregion
@@ -113,7 +113,7 @@ namespace Menu
         /// <summary>
         /// <b>Событие</b>: отрисовка формы, заполняем списки источников и данных
         /// </summary>
-        private void AccessMenuForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        private void AddDiskrDataForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
         {
             // Every repaint rebuilds both lists, puts the keys back on the source column and
             // clears the data selection.
@@ -221,7 +221,7 @@ namespace Menu
         /// <summary>
         /// <b>Событие</b>: обрабатываем клавишу нажатую на форме
         /// </summary>
-        private void AccessMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void AddDiskrDataForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             int tmpID = 0;
             // The save flag toggle is checked before any other key and works even when there are

@@ -587,7 +587,7 @@ namespace Menu
 			this.Controls.Add(this.panel1);
             this.Location = new System.Drawing.Point(180, 80);
             this.Text = "Настройки регистратора";
-            this.Paint += new PaintEventHandler(this.SettingsMenuForm_Paint);
+            this.Paint += new PaintEventHandler(this.ArhivFindForm_Paint);
             #endregion
 
 			}
@@ -948,7 +948,7 @@ namespace Menu
         
      #region EventHandlers_and_Delegates
 
-        private void SettingsMenuForm_Paint(object sender, PaintEventArgs e)
+        private void ArhivFindForm_Paint(object sender, PaintEventArgs e)
             {
             // Moves the panel back to its fixed position every time it paints, in case it was
             // moved.

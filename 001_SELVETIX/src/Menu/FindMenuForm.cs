@@ -96,8 +96,8 @@ namespace Menu
             this.MinimizeBox = false;
             this.Name = "FindMenuForm";
             this.Text = "Поиск устройств ввода / вывода";
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.AccessMenuForm_Paint);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.AccessMenuForm_KeyDown);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.FindMenuForm_Paint);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FindMenuForm_KeyDown);
             this.ResumeLayout(false);
         }
 
@@ -105,7 +105,7 @@ namespace Menu
         /// Runs on every repaint, so the bar and labels return to their start state until the next
         /// tick copies FindState back. The timer is started here.
         /// </summary>
-        private void AccessMenuForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        private void FindMenuForm_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
         {
             progressBar1.Value = 0;
             PercentLabel.Text = "0 %";
@@ -114,7 +114,7 @@ namespace Menu
             timer1.Enabled = true;
         }
 
-        private void AccessMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
+        private void FindMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
             int index = 0;
             

@@ -158,8 +158,8 @@ namespace Menu
 			this.MinimizeBox = false;
 			this.Name = "MemoryStateForm";
 			this.Text = "Копирование/удаление архивов";
-			this.Paint += new System.Windows.Forms.PaintEventHandler(this.AccessMenuForm_Paint);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.AccessMenuForm_KeyDown);
+			this.Paint += new System.Windows.Forms.PaintEventHandler(this.MemoryStateForm_Paint);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.MemoryStateForm_KeyDown);
 			this.ResumeLayout(false);
 
 		}				// InitializeComponent
@@ -204,7 +204,7 @@ namespace Menu
 			base.Show() ;
 		}
 
-		private void AccessMenuForm_Paint(object sender, PaintEventArgs e)
+		private void MemoryStateForm_Paint(object sender, PaintEventArgs e)
 		{
 			// Decimal megabytes: 1234567 bytes shows as 1.23.
 			ALL.Text = Math.Round(MainForm.MForm.Device.TotalBytes/1000000.0,2).ToString() +" Мб" ;
@@ -326,7 +326,7 @@ namespace Menu
 			MainForm.MForm.InfoBox.Hide() ;
 		}
 		
-		private void AccessMenuForm_KeyDown(object sender, KeyEventArgs e)
+		private void MemoryStateForm_KeyDown(object sender, KeyEventArgs e)
 		{
 			int Idx ;
 			int SelIdx ;

@@ -251,7 +251,7 @@ namespace Menu
 			this.Name = "TimeForm";
 			this.Text = "Установка даты и времени";
 			this.Paint += new System.Windows.Forms.PaintEventHandler(this.TimeForm_Paint);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TestsMenuForm_KeyDown);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.TimeForm_KeyDown);
 			this.ResumeLayout(false);
 
 		}
@@ -340,7 +340,7 @@ namespace Menu
 		}
 		#endregion
 		#region Обработка нажатий клавиш
-		private void TestsMenuForm_KeyDown(object sender, KeyEventArgs e){
+		private void TimeForm_KeyDown(object sender, KeyEventArgs e){
 			// F12 and F2 only toggle the save flag and return at once, so neither key moves the
 			// selection or edits a value.
 			if(e.KeyCode==Keys.F12||e.KeyCode==Keys.F2){  //Переключение кнопки сохранения

@@ -142,8 +142,8 @@ namespace Menu
             MinimizeBox = false;
             this.Name = "TimeSForm";
             this.Text = "|";
-            this.Paint += new PaintEventHandler(TimeForm_Paint);
-            this.KeyDown += new KeyEventHandler(TestsMenuForm_KeyDown);
+            this.Paint += new PaintEventHandler(TimeSForm_Paint);
+            this.KeyDown += new KeyEventHandler(TimeSForm_KeyDown);
             this.ResumeLayout(false);
         }
 
@@ -251,7 +251,7 @@ namespace Menu
             }
         }
 
-        private void TestsMenuForm_KeyDown(object sender, KeyEventArgs e)
+        private void TimeSForm_KeyDown(object sender, KeyEventArgs e)
         {
             byte CurrPunkt_1 = this.CurrPunkt;
             if (e.KeyCode == Keys.Right && this.CurrPunkt < CountPunkts)
@@ -405,7 +405,7 @@ namespace Menu
         /// The fields are rewritten from TimeS on every repaint. Stepped values are saved back
         /// to TimeS, so a repaint before Enter keeps them.
         /// </summary>
-        private void TimeForm_Paint(object sender, PaintEventArgs e)
+        private void TimeSForm_Paint(object sender, PaintEventArgs e)
         {
             Hour.Text = "   " + TimeS.Hours.ToString();
             Minute.Text = "   " + TimeS.Minutes.ToString();
