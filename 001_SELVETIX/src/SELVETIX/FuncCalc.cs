@@ -1539,41 +1539,38 @@ namespace SELVETIX
                 {
                     if (this.Param != null)
                     {
-                        if (this.Param != null)
+                        byte Code = this.Param.Error;
+                        switch (Code)
                         {
-                            byte Code = this.Param.Error;
-                            switch (Code)
-                            {
-                                case 0: break;
-                                case 6: break;
-                                default:
-                                    this.FC.LastError = "Ошибка параметра " + this.Param.name + "-" + this.Param.RealName + ": ";
-                                    this.FC.LastErrorCode = Code;
-                                    switch (this.FC.LastErrorCode)
-                                    {
-                                        case 1:
-                                            this.FC.LastError += "-AL- (выход значения канала за диапазон)";
-                                            break;
-                                        case 3:
-                                            this.FC.LastError += "обрыв датчика";
-                                            break;
-                                        case 99:
-                                            this.FC.LastError += "устройство не отвечает или удалено";
-                                            break;
-                                        case 254:
-                                            this.FC.LastError += "параметр удалён. Скорректируйте формулу.";
-                                            break;
-                                        case 255:
-                                            this.FC.LastError += "параметр недоступен";
-                                            break;
-                                        default:
-                                            this.FC.LastError += "ошибка АЦП";
-                                            break;
-                                    }
-                                    break;
-                            }
-                            return Code;
+                            case 0: break;
+                            case 6: break;
+                            default:
+                                this.FC.LastError = "Ошибка параметра " + this.Param.name + "-" + this.Param.RealName + ": ";
+                                this.FC.LastErrorCode = Code;
+                                switch (this.FC.LastErrorCode)
+                                {
+                                    case 1:
+                                        this.FC.LastError += "-AL- (выход значения канала за диапазон)";
+                                        break;
+                                    case 3:
+                                        this.FC.LastError += "обрыв датчика";
+                                        break;
+                                    case 99:
+                                        this.FC.LastError += "устройство не отвечает или удалено";
+                                        break;
+                                    case 254:
+                                        this.FC.LastError += "параметр удалён. Скорректируйте формулу.";
+                                        break;
+                                    case 255:
+                                        this.FC.LastError += "параметр недоступен";
+                                        break;
+                                    default:
+                                        this.FC.LastError += "ошибка АЦП";
+                                        break;
+                                }
+                                break;
                         }
+                        return Code;
                     }
                     else
                     {
