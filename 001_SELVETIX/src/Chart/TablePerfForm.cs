@@ -324,16 +324,7 @@ namespace Chart {
             IndexBarColor=Color.MediumOrchid;
             SeRowColor=Color.Gainsboro;
 
-            if(IndexValFont!=null)
-                IndexValFont.Dispose();
-            if(ChanValFont!=null) {
-                ChanValFont.Dispose();
-                ChanValFont=null;
-            }
-            if(Table!=null) {
-                Table.Dispose();
-                Table=null;
-            }
+            ReleaseDrawing();
             IndexValFont=new OpenNETCF.Drawing.FontEx("GenericSansSerif", 12.5f, FontStyle.Bold);
             //---------------
             this.BackColor=PaperColor;
@@ -343,8 +334,6 @@ namespace Chart {
 
 
             
-            if(UniPen!=null)
-                UniPen.Dispose();
             UniPen=new PenVALMETRA(CantColor);
             // The actual start happens in Form_Paint: the graphics, layout and drawing thread are
             // created on the first paint after this.
@@ -375,6 +364,13 @@ namespace Chart {
                 }
             }
 
+            ReleaseDrawing();
+            this.Visible=false;
+            return true;
+        }
+
+        // The pens, fonts and drawing surface of the last Show; the drawing thread must have stopped.
+        void ReleaseDrawing() {
             if(UniPen!=null) {
                 UniPen.Dispose();
                 UniPen=null;
@@ -394,8 +390,6 @@ namespace Chart {
                 Table.Dispose();
                 Table=null;
             }
-            this.Visible=false;
-            return true;
         }
 
         private void Form_Paint(object sender, System.Windows.Forms.PaintEventArgs e) {
