@@ -1266,46 +1266,40 @@ namespace SELVETIX.Variables
                             return;
                         }
                         long pos = FileIndex * PageLength;
+                        // A page beyond the file, or a file of 1,000,000 bytes or more (the whole file is
+                        // buffered in memory), leaves the file as it was.
                         if ((fs.Length < pos + PageLength) || (fs.Length >= (1000000)))
                         {
                             fs.Close();
                             File.Move(path + "\\" + "Report.old", path + "\\" + "Report.selvetix");
                             return;
                         }
-                        if (fs.Length >= pos + PageLength)
+                        fs1 = new FileStream(path + "\\" + "Report.selvetix"
+                            , FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                        if (fs1 == null)
                         {
-                            // The page is removed only when the file is under 1,000,000 bytes,
-                            // because the whole file is buffered in memory.
-                            if (fs.Length < (1000000))
-                            {
-                                fs1 = new FileStream(path + "\\" + "Report.selvetix"
-                                    , FileMode.OpenOrCreate, FileAccess.ReadWrite);
-                                if (fs1 == null)
-                                {
-                                    if (fs != null)
-                                        fs.Close();
-                                    File.Move(path + "\\" + "Report.old", path + "\\" + "Report.selvetix");
-                                    return;
-                                }
-                                fs.Seek(0, SeekOrigin.Begin);
-                                byte[] buf = new byte[fs.Length];
-                                fs.Read(buf, 0, buf.Length);
-                                byte[] buf1 = new byte[fs.Length - PageLength];
-                                long n = 0;
-                                for (long i = 0; i < buf.Length; i++)
-                                {
-                                    // The PageLength bytes starting at the chosen page's offset
-                                    // are skipped, and all other bytes are copied in order.
-                                    if (i == pos)
-                                        i += PageLength;
-                                    if (i >= buf.Length)
-                                        break;
-                                    buf1[n] = buf[i];
-                                    n++;
-                                }
-                                fs1.Write(buf1, 0, buf1.Length);
-                            }
+                            if (fs != null)
+                                fs.Close();
+                            File.Move(path + "\\" + "Report.old", path + "\\" + "Report.selvetix");
+                            return;
                         }
+                        fs.Seek(0, SeekOrigin.Begin);
+                        byte[] buf = new byte[fs.Length];
+                        fs.Read(buf, 0, buf.Length);
+                        byte[] buf1 = new byte[fs.Length - PageLength];
+                        long n = 0;
+                        for (long i = 0; i < buf.Length; i++)
+                        {
+                            // The PageLength bytes starting at the chosen page's offset
+                            // are skipped, and all other bytes are copied in order.
+                            if (i == pos)
+                                i += PageLength;
+                            if (i >= buf.Length)
+                                break;
+                            buf1[n] = buf[i];
+                            n++;
+                        }
+                        fs1.Write(buf1, 0, buf1.Length);
                     }
                 }
                 catch (Exception ex)
