@@ -150,17 +150,24 @@ public unsafe class ExchangeTests : IDisposable
 	[Fact]
 	public void ModbusMasterPollsExternalModuleAndSetsRelay()
 	{
-		Start(Peer(null), Peer("modbus_slave.py", "3", "i:1283=5"));
+		Start(Peer(null), Peer("modbus_slave.py", "3", "i:1283=5", "h:7=32768"));
 		Dev.ExtDevEn = 1;
 		Dev.Set_OutCOM_Protocol((byte)ProtocolType.MODBUS);
-		PeriferalsClass pm = Module(3, (ushort)DevicesType.MODBUS_PM_32_20, "1", "1", "1", "2");
-		pm.ExternalDevice = true;
-		pm.OutCOM_Protocol = ProtocolType.MODBUS;
-		PeriferalsClass.Channal_class relay = (PeriferalsClass.Channal_class)pm.Channal[3];
+		PeriferalsClass pm = Module(3, (ushort)DevicesType.MODBUS_PM_32_20, "1", "1", "1", "2"), own = Module(3, 0, "4");
+		foreach (PeriferalsClass p in new[] { pm, own })
+		{
+			p.ExternalDevice = true;
+			p.OutCOM_Protocol = ProtocolType.MODBUS;
+		}
+		PeriferalsClass.Channal_class relay = (PeriferalsClass.Channal_class)pm.Channal[3], bit = (PeriferalsClass.Channal_class)own.Channal[0];
 		relay.AddData(Dev.Pen.Count + Dev.Event.Count, 2); // the third input
 		relay.Set_Calc("D1");
+		bit.Set_MdCmd(2); // function 03; bit 16 is the top bit of the register
+		bit.Set_MdAddr("7");
+		bit.Set_MdParTyp(4);
+		bit.Set_MdBitPos("16");
 		Threads.StartThreads();
-		Until(() => relay.Value == 1);
+		Until(() => relay.Value == 1 && bit.Value == 1);
 		Assert.Equal(new double[] { 1, 0, 1 }, pm.Channal.Cast<PeriferalsClass.Channal_class>().Take(3).Select(c => c.Value));
 		Assert.True(Threads.StopThreads());
 		byte err = 0;
@@ -277,6 +284,9 @@ public unsafe class ExchangeTests : IDisposable
 		Assert.Equal("!5;Линия 2;", ask(":5;37;000001;"));
 		Assert.Equal("", ask(":6;32;"));
 		Assert.Equal("!5;003FC00000;", ask(":5;38;0100FF;(37;010001);")); // handed on to module 1
+		Assert.Equal("!5;$0;", ask(":5;38;000000;04;")); // the users' section
+		Assert.Equal("!5;" + ((Identify_User_class.UserClass)MainForm.MForm.AccessC.User[0]).Name + ";", ask(":5;37;010001;"));
+		Assert.Equal("!5;$3;", ask(":5;37;010002;")); // no password goes out
 		Assert.Equal("!5;$0;", ask(":5;33;7;"));
 		Assert.Equal(7, Dev.DevAddress);
 		Assert.Equal("!7;$0;", ask(":7;34;3;"));

@@ -21,6 +21,7 @@ public class ProjectTests
             dev.AddPen("").Set_Calc("D1*2");
             dev.AddPen("").Set_MaxVal("150");
             dev.Set_TCPort("5020");
+            dev.AddScreen("").Gistogram.Set_ShowTableRamka(1);
             Assert.True(dev.SaveProject(prj, true, false));
 
             dev = RecorderRig.NewDevice();
@@ -30,6 +31,7 @@ public class ProjectTests
             Assert.Equal("D1*2", ((PenClass)dev.Pen[0]).Calc);
             Assert.Equal(150, ((PenClass)dev.Pen[1]).MaxVal);
             Assert.Equal(5020, dev.NetAdapter.Port);
+            Assert.Equal(1, ((ScreenClass)dev.Screen[0]).Gistogram.ShowTableRamka);
             string[] lines = File.ReadAllLines(last);
             Assert.Equal(prj, lines[0]);
             Assert.Equal(starter[2], lines[2]);

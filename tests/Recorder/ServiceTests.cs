@@ -270,8 +270,8 @@ public class ServiceTests : IClassFixture<RecorderUi>
 		PenClass calc = dev.AddPen("");
 		calc.AddData(0, 0);
 		// Each formula is worked out from its text at first, from its tree after that.
-		string[] formulas = { "D1*2+1", "D1*-2", "D1/-2", "D1*-(1+1)", "D1+1>3", "grad003D1" };
-		double[] values = { 43, -42, -10.5, -42, 1, 0 };
+		string[] formulas = { "D1*2+1", "D1*-2", "D1/-2", "D1*-(1+1)", "D1+1>3", "grad003D1", "D1>3&D1<20|D1=21" };
+		double[] values = { 43, -42, -10.5, -42, 1, 0, 1 };
 		for (int f = 0; f < formulas.Length; f++)
 		{
 			calc.Set_Calc(formulas[f]);
@@ -409,11 +409,15 @@ public class ServiceTests : IClassFixture<RecorderUi>
 	[Fact]
 	public void ReportCopiedToUsb()
 	{
-		ReportClass rep = form.Device.Report.Count > 0 ? (ReportClass)form.Device.Report[0] : form.Device.AddReport("");
-		string dir = Constants_Enums.ReportsStorage + "/" + form.Device.PrjName + "/" + rep.Index;
-		bool made = !File.Exists(dir + "/Report.selvetix");
+		// Listed before it and left out: a folder of a report with no file yet, and one of no report.
+		ReportClass none = form.Device.AddReport(""), rep = form.Device.AddReport("");
+		rep.Razm = "Б";
+		string root = Constants_Enums.ReportsStorage + "/" + form.Device.PrjName + "/", dir = root + rep.Index;
+		Directory.CreateDirectory(root + none.Index);
+		Directory.CreateDirectory(root + "0");
+		File.WriteAllText(root + "0/Report.selvetix", "old");
 		Directory.CreateDirectory(dir);
-		if (made) File.WriteAllText(dir + "/Report.selvetix", "page");
+		File.WriteAllText(dir + "/Report.selvetix", "page");
 		try
 		{
 			r.OnUi(() =>
@@ -427,10 +431,16 @@ public class ServiceTests : IClassFixture<RecorderUi>
 			});
 			string copy = Directory.GetFiles(r.Usb + "/ARHrep", "Report.rmt", SearchOption.AllDirectories).Single();
 			Assert.Equal(File.ReadAllText(dir + "/Report.selvetix"), File.ReadAllText(copy));
+			Assert.Equal("Б", File.ReadAllLines(Path.GetDirectoryName(copy) + "/RepInfo.rmt")[0]);
 		}
 		finally
 		{
-			if (made) Directory.Delete(dir, true);
+			foreach (ReportClass made in new[] { none, rep })
+			{
+				form.Device.Report.Remove(made);
+				Directory.Delete(root + made.Index, true);
+			}
+			Directory.Delete(root + "0", true);
 		}
 	}
 }

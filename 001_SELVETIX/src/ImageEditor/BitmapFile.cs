@@ -238,7 +238,7 @@ namespace ImageEditor
 
 				Bitmap bmp = (Bitmap)image;
 				// Rows are written bottom to top because a positive biHeight means bottom-up.
-				// Pixels are written with no row padding.
+				// Each row is padded with zeros to whole 4-byte words, as the file header counts it.
 				for (int y = image.Height - 1; y >= 0; y--)
 				{
 					for (int x = 0; x < image.Width; x++)
@@ -263,6 +263,7 @@ namespace ImageEditor
 							bw.Write((byte)R);
 						}
 					}
+					bw.Write(new byte[(4 - image.Width * (bpp >> 3) % 4) % 4]);
 				}
 
 				fs = System.IO.File.Create(fileName);

@@ -295,18 +295,23 @@ namespace Menu
 						// Sorts the report numbers in ascending order.
 						DirList.Sort();
 
-						foreach(int Report in DirList)
+						foreach(int Report in DirList.ToArray())
 						{
 							fsize = 0 ;
 							File = new System.IO.FileInfo(Constants_Enums.ReportsStorage + "\\" + MainForm.MForm.Device.PrjName + "\\" + Report + "\\Report.selvetix") ;
+							// A folder without its report file, or without a matching Report
+							// entry, gets no row and leaves DirList, so rows stay in DirList order.
+							DirList.Remove(Report);
+							if (!File.Exists)
+								continue;
 							fsize += File.Length ;
-							// A report row is added only when a matching Report entry has the same
-							// Index.
 							foreach (ReportClass Rep in MainForm.MForm.Device.Report)
 							{
 								if (Report == Rep.Index)
 								{
 									ArhiveList.Items.Add(Rep.Name + " (" + Math.Round(fsize/1000000.0,2) + ")");
+									DirList.Add(Report);
+									break;
 								}
 							}
 						}
@@ -445,9 +450,13 @@ namespace Menu
 								{
 									fs = System.IO.File.Create(Dir + "\\RepInfo.rmt");
 									sw = new StreamWriter(fs) ;
-									sw.WriteLine((MainForm.MForm.Device.Report[SelIdx] as ReportClass).Razm);
-									sw.WriteLine((MainForm.MForm.Device.Report[SelIdx] as ReportClass).RazmInt);
-									sw.WriteLine((MainForm.MForm.Device.Report[SelIdx] as ReportClass).RepPeriodID.ToString());
+									// The selected row's report is the one whose Index names the folder.
+									ReportClass SelRep = null ;
+									foreach (ReportClass Rep in MainForm.MForm.Device.Report)
+										if (Rep.Index == Idx) SelRep = Rep ;
+									sw.WriteLine(SelRep.Razm);
+									sw.WriteLine(SelRep.RazmInt);
+									sw.WriteLine(SelRep.RepPeriodID.ToString());
 								
 								}
 								catch

@@ -206,8 +206,9 @@ namespace Menu
                         break;
                 }
 
-                // Each field is clamped on its own, so with bounds 1:30 to 2:10 an hour of 2 still
-                // allows minutes up to 9 and minutes of 29 are refused even at hour 2.
+                // The minute bounds hold only at the bounds' own hours: with bounds 1:30 to 2:10
+                // an hour of 1 allows minutes 30 to 59 and an hour of 2 minutes 0 to 9. A new
+                // hour pulls the minutes back inside the bounds.
                 switch (N)
                 {
                     case 1:
@@ -220,13 +221,15 @@ namespace Menu
                             T = (ushort)MinHrVal;
                         }
                         Hour.Text = "   " + T.ToString();
+                        IncDec(2, 2); // ID 2 steps nothing: the minutes are only clamped
                         break;
                     case 2:
-                        if (T > MaxMinVal)
+                        ushort H = Convert.ToUInt16(Hour.Text);
+                        if (T > 59 || (T > MaxMinVal && H >= MaxHrVal))
                         {
-                            T = (ushort)MaxMinVal;
+                            T = (ushort)(H >= MaxHrVal ? MaxMinVal : 59);
                         }
-                        if (T < MinMinVal)
+                        if (T < MinMinVal && H <= MinHrVal)
                         {
                             T = (ushort)MinMinVal;
                         }

@@ -1024,11 +1024,13 @@ namespace RMTMenu
                     {
                         item = panel.GetItem(i);
                         if (item == null) break;
-                        item.Name = data.Name;
                         item.ItemObject = data;
-                        // Item names are set before the null check, so a null entry throws at
-                        // data.Name and the catch stops filling the rest.
-                        if (data != null) item.Visible = true;
+                        // A null entry keeps its row hidden, and the rest are still filled.
+                        if (data != null)
+                        {
+                            item.Name = data.Name;
+                            item.Visible = true;
+                        }
                         i++;
                     }
                 }

@@ -261,12 +261,12 @@ namespace RMTMenu
                             break;
                         }
 
-                        item.Name = sigdata.Name;
                         item.ItemObject = sigdata;
                         // A null entry still uses up a row and an index but stays hidden, which
                         // keeps rows aligned with data indices.
                         if (sigdata != null)
                         {
+                            item.Name = sigdata.Name;
                             item.Visible = true;
                         }
                         i++;

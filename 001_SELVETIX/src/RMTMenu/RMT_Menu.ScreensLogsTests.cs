@@ -360,12 +360,12 @@ namespace RMTMenu
                         {
                             return;
                         }
-                        item.Name = pen.Name;
                         item.ItemObject = pen;
                         // A null pen still takes a slot and stays hidden, so slot indexes keep
                         // matching pen indexes for deletion.
                         if (pen != null)
                         {
+                            item.Name = pen.Name;
                             item.Visible = true;
                         }
                         j++;
@@ -408,10 +408,10 @@ namespace RMTMenu
                         {
                             return;
                         }
-                        item.Name = pen.Name;
                         item.ItemObject = pen;
                         if (pen != null)
                         {
+                            item.Name = pen.Name;
                             item.Visible = true;
                         }
                         j++;

@@ -599,8 +599,10 @@ namespace SELVETIX
                         return;
                     }
                 }
+            // A comparison is worked out before a logic sign, whose operands are then plain values.
             for (a = 1; a < (Func.Length - 1); ++a)
-                if (Func[a] == '|' || Func[a] == '&' || Func[a] == '<' || Func[a] == '>' || Func[a] == '=')
+                if (Func[a] == '<' || Func[a] == '>' || Func[a] == '='
+                || ((Func[a] == '|' || Func[a] == '&') && Func.IndexOfAny(new char[] { '<', '>', '=' }) < 0))
                 {
                     IsIt = true;
                     StartPos = 0;
@@ -1368,7 +1370,24 @@ namespace SELVETIX
                             if (Func[i] == '(') --ParCount;
                             if (ParCount == 0)
                             {
-                                if (Func[i] == '|' || Func[i] == '&' || Func[i] == '<' || Func[i] == '>' || Func[i] == '=')
+                                if (Func[i] == '|' || Func[i] == '&')
+                                {
+                                    this.Operator += Func[i];
+                                    this.X1 = new OperClass(FC, Func.Substring(0, i));
+                                    this.X2 = new OperClass(FC, Func.Substring(i + 1));
+                                    return;
+                                }
+                            }
+
+                        }
+                        // Comparisons bind tighter than the logic signs.
+                        for (int i = Func.Length - 1; i > -1; --i)
+                        {
+                            if (Func[i] == ')') ++ParCount;
+                            if (Func[i] == '(') --ParCount;
+                            if (ParCount == 0)
+                            {
+                                if (Func[i] == '<' || Func[i] == '>' || Func[i] == '=')
                                 {
                                     this.Operator += Func[i];
                                     this.X1 = new OperClass(FC, Func.Substring(0, i));

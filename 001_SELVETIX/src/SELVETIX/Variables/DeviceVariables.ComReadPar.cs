@@ -1542,8 +1542,9 @@ namespace SELVETIX.Variables
                                         }
                                     case 2:
                                         {
-                                            msg = usr.Password + ";";
-                                            break;
+                                            // The password is not given out over the link.
+                                            msg = "$3;";
+                                            return msg;
                                         }
                                     default:
                                         {

@@ -1133,8 +1133,8 @@ namespace SELVETIX.Variables
 											{
 												if (ia.Length > 0)
 												{
-													// Example: MdBitPos 3 gives mask 0x0008.
-													ushort sh = (ushort)(1 << MdBitPos);
+													// Bits are numbered from 1: MdBitPos 3 gives mask 0x0004.
+													ushort sh = (ushort)(1 << (MdBitPos - 1));
 													if (value > 0)
 													{
 														ia[0] = (ushort)(ia[0] | sh);
@@ -1505,7 +1505,7 @@ namespace SELVETIX.Variables
 			public UInt16 MdAddr;
 			public byte MdParTyp = 3;
 			public byte MdBytePos;
-			public byte MdBitPos;
+			public byte MdBitPos = 1;
 			public ArrayList arDB = new ArrayList();
 			
 			public bool DiskrValue
@@ -2795,9 +2795,9 @@ namespace SELVETIX.Variables
 					case 4: //Discrete [Coil, Status]. 1 bit
 						if (DataArray.Length > 0)
 						{
-							// Example: MdBitPos 3 tests mask 0x0008, and any set bit gives Value
-							// 1.
-							ushort bit = (ushort)(1 << MdBitPos);
+							// Bits are numbered from 1: MdBitPos 3 tests mask 0x0004, and any set
+							// bit gives Value 1.
+							ushort bit = (ushort)(1 << (MdBitPos - 1));
 							double dat;
 							dat = (ushort)(u1 & bit);
 							if (dat > 0) Value = 1;

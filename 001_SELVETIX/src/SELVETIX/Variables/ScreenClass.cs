@@ -537,7 +537,7 @@ namespace SELVETIX.Variables
                     if(err == 0) Set_Scale(val);
                     FName = f.ReadLine();
                     val = ParentScreen.StrToByte(FName, out err);
-                    if(err == 0) Set_ShowTableRamka(0);
+                    if(err == 0) Set_ShowTableRamka(val);
                 }
                 catch(Exception ex)
                 {
