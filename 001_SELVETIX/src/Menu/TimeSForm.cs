@@ -225,9 +225,10 @@ namespace Menu
                         break;
                     case 2:
                         ushort H = Convert.ToUInt16(Hour.Text);
-                        if (T > 59 || (T > MaxMinVal && H >= MaxHrVal))
+                        int MaxMin = H >= MaxHrVal ? MaxMinVal : 59;
+                        if (T > MaxMin)
                         {
-                            T = (ushort)(H >= MaxHrVal ? MaxMinVal : 59);
+                            T = (ushort)MaxMin;
                         }
                         if (T < MinMinVal && H <= MinHrVal)
                         {
